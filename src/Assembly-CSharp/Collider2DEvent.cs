@@ -1,0 +1,6 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+public class Collider2DEvent : UnityEvent<Collider2D>
+{
+}

@@ -1,0 +1,98 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class GestureChain
+{
+	public GestureInstance this[int index]
+	{
+		get
+		{
+			return this.chain[index];
+		}
+		set
+		{
+			this.chain[index] = value;
+		}
+	}
+
+	public GestureChain()
+	{
+	}
+
+	public void GestureComplete(Gesture gesture, GameObject ball)
+	{
+		GestureInstance item = new GestureInstance
+		{
+			gesture = gesture,
+			gesture_ball = ball
+		};
+		this.chain.Add(item);
+		this.string_key = this.string_key + string.Empty + gesture;
+		this.string_key += ',';
+		if (!this.gesture_counts.ContainsKey(gesture))
+		{
+			this.gesture_counts[gesture] = 1;
+		}
+		else
+		{
+			Dictionary<Gesture, int> dictionary = this.gesture_counts;
+			Gesture key = gesture;
+			int num = dictionary[key];
+			dictionary[key] = num + 1;
+		}
+		if (!this.ball_counts.ContainsKey(ball))
+		{
+			this.ball_counts[ball] = 1;
+			return;
+		}
+		Dictionary<GameObject, int> dictionary2 = this.ball_counts;
+		GameObject key2 = ball;
+		int num2 = dictionary2[key2];
+		dictionary2[key2] = num2 + 1;
+	}
+
+	public void Reset()
+	{
+		this.chain.Clear();
+		this.gesture_counts.Clear();
+		this.ball_counts.Clear();
+		this.string_key = string.Empty;
+	}
+
+	public int GetGestureCount(Gesture gesture)
+	{
+		if (this.gesture_counts.ContainsKey(gesture))
+		{
+			return this.gesture_counts[gesture];
+		}
+		return 0;
+	}
+
+	public int GetUniqueBallCount()
+	{
+		return this.ball_counts.Count;
+	}
+
+	public int GetLength()
+	{
+		return this.chain.Count;
+	}
+
+	public GestureInstance GetLastGesture()
+	{
+		return this.chain[this.chain.Count - 1];
+	}
+
+	public string GetStringKey()
+	{
+		return this.string_key;
+	}
+
+	public List<GestureInstance> chain = new List<GestureInstance>();
+
+	public Dictionary<Gesture, int> gesture_counts = new Dictionary<Gesture, int>();
+
+	public Dictionary<GameObject, int> ball_counts = new Dictionary<GameObject, int>();
+
+	public string string_key;
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class InGame : MonoBehaviour
+{
+    private void OnEnable()
+    {
+        Bootstrap.Instance.IsColdBoot = false;
+    }
+}

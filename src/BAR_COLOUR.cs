@@ -1,0 +1,6 @@
+public enum BAR_COLOUR
+{
+	BAR_COLOUR_BLUE,
+	BAR_COLOUR_RED,
+	NUM_COLOURS
+};

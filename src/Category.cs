@@ -1,0 +1,6 @@
+public enum Category
+{
+    B,
+    A,
+    All
+};

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DestroyAnimEvent : MonoBehaviour
+{
+    public void DestroyMe()
+    {
+        Destroy(gameObject);
+    }
+}
