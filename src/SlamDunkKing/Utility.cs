@@ -128,6 +128,15 @@ public class Utility : MonoBehaviour
         return ints;
     }
 
+    // "RRGGBBAA" hex to a colour
+    public bool GetColor(string a_hex, out Color a_color)
+    {
+        uint rgba;
+        bool ok = uint.TryParse(a_hex, System.Globalization.NumberStyles.HexNumber, null, out rgba);
+        a_color = new Color((rgba >> 24) / 255f, ((rgba >> 16) & 0xFF) / 255f, ((rgba >> 8) & 0xFF) / 255f, (rgba & 0xFF) / 255f);
+        return ok;
+    }
+
     public static void RegisterLog(string a_type)
     {
         debugTypes.Add(a_type);

@@ -61,7 +61,7 @@ public class ResultsScreen : MonoBehaviour {
 	public GameModeBase mode;
 
 	//Game State
-	private RESULTS_STATE current_state = RESULTS_STATE.RESULTS_STATE_INITIAL;
+	private RESULTS_STATE current_state = RESULTS_STATE.RESULTS_STATE_NONE;
 	private KING_STATE current_king = KING_STATE.KING_STATE_NONE;
 	private float transition_time;
 
@@ -682,7 +682,7 @@ public class ResultsScreen : MonoBehaviour {
 			}
 		}
 
-		if (current_state != RESULTS_STATE.RESULTS_STATE_INITIAL) {
+		if (current_state > RESULTS_STATE.RESULTS_STATE_INITIAL) {
 			//Do in-menu timer here
 			Profile.activeProfile.TimeInMenus += Time.deltaTime;
 		}
@@ -973,7 +973,7 @@ public class ResultsScreen : MonoBehaviour {
 		rank_increases.Add(rank_info);
 	}
 
-	void PopObject(GameObject obj, Vector3 starting_scale, Vector3 end_scale, float duration, float delay, bool tick = true) {
+	void PopObject(GameObject obj, Vector3 starting_scale, Vector3 end_scale, float duration, float delay = 0.0f, bool tick = true) {
 		obj.transform.localScale = starting_scale;
 		UIScaleFunctor functor = UIBaseFunctor.CreateFunctor<UIScaleFunctor>(obj, duration, delay, UIFunctorLoopType.FUNCLOOP_NONE);
 		functor.final_scale = end_scale;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RSG;
 using Newtonsoft.Json.Linq;
 using System.Security.Cryptography;
 using MelriLor.Store;

@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Xml.Serialization;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using Spine;
 
 public class RankUnlockInfo
 {

@@ -1,0 +1,5 @@
+public enum GlobalParticleSystemType
+{
+	CoinBallTrail,
+	ComboTrail
+}

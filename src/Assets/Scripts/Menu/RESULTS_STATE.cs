@@ -1,0 +1,15 @@
+// States of the results screen, in the order they run; each value is its index in ResultsScreen.TRANSITION_TIMES
+// (index 0, no wait time, is the screen at rest during the game).
+public enum RESULTS_STATE
+{
+	RESULTS_STATE_NONE,
+	RESULTS_STATE_INITIAL,
+	RESULTS_STATE_SCOREBOARD_BONUSES,
+	RESULTS_STATE_SCOREBOARD_CROWNS,
+	RESULTS_STATE_SCOREBOARD_RANK,
+	RESULTS_STATE_SCOREBOARD_CONTINUE,
+	RESULTS_STATE_TUTORIAL,
+	RESULTS_STATE_POST_TUTORIAL,
+	RESULTS_STATE_HINTS,
+	RESULTS_STATE_MAX
+}

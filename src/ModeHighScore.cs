@@ -1,0 +1,8 @@
+public enum ModeHighScore
+{
+    TimeTrial,
+    Survival,
+    SuddenDeath,
+
+    HIGHSCORE_CLASSIC = TimeTrial
+}

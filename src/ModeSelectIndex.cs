@@ -1,0 +1,5 @@
+public enum ModeSelectIndex
+{
+    Survival,
+    SuddenDeathEasy
+}

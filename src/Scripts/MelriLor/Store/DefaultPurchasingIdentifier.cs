@@ -1,0 +1,10 @@
+namespace MelriLor.Store
+{
+    using System;
+
+    [Serializable]
+    public class DefaultPurchasingIdentifier
+    {
+        public string Identifier;
+    }
+}

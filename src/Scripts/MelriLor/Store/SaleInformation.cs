@@ -1,0 +1,7 @@
+namespace MelriLor.Store
+{
+    public class SaleInformation
+    {
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+public enum UIFunctorLoopType
+{
+    FUNCLOOP_NONE,
+    FUNCLOOP_LOOP,
+    FUNCLOOP_FLIPFLOP,
+    FUNCLOOP_SMOOTHSTEP,
+    FUNCLOOP_COSINE
+}

@@ -1,0 +1,35 @@
+// Stands in for the platform billing service (Google Play In-app Billing) under MelriLor's StoreManager.
+// It answers unpaid: a purchase fails and a restore finds nothing. Only a test may set Paid.
+namespace MelriLor.Store
+{
+    using System;
+    using System.Collections.Generic;
+
+    public static class BillingService
+    {
+        public static bool Paid = false;    // set by tests only
+
+        private static List<string> s_bought = new List<string>();
+
+        public static bool Connect()
+        {
+            return true;
+        }
+
+        public static void Purchase(string sku, Action<string, string> succeeded, Action<string> failed)
+        {
+            if (!Paid)
+            {
+                failed("Payment declined");
+                return;
+            }
+            s_bought.Add(sku);
+            succeeded("receipt:" + sku, Guid.NewGuid().ToString());
+        }
+
+        public static void Restore(Action<string[]> finished, Action<string> failed)
+        {
+            finished(s_bought.ToArray());
+        }
+    }
+}
