@@ -32,9 +32,8 @@ namespace UnityEngine
         }
 
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Texture GetTexture(string name) => textures.TryGetValue(name, out var t) ? t : null;
+        Texture GetTexture(string name) => textures.TryGetValue(name, out var t) ? t : null;
         public void SetTexture(string name, Texture value) => textures[name] = value;
-        public Color GetColor(string name) => colors.TryGetValue(name, out var c) ? c : Color.white;
         public void SetColor(string name, Color value) => colors[name] = value;
         public Vector2 GetTextureOffset(string name) => offsets.TryGetValue(name, out var o) ? o : Vector2.zero;
         public void SetTextureOffset(string name, Vector2 value) => offsets[name] = value;
@@ -205,6 +204,5 @@ namespace UnityEngine.Audio
     {
         readonly Dictionary<string, float> values = new Dictionary<string, float>();
         public bool SetFloat(string name, float value) { values[name] = value; return true; }
-        public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
     }
 }

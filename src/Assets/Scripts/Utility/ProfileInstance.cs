@@ -103,7 +103,7 @@ public class ProfileInstance
     public bool localProfileIsNew = false;
 
     bool syncedFromCloud = false;
-    string firstTimePlayed;
+    string firstTimePlayed = string.Empty;
 
     public ProfileInstance()
     {
