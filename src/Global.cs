@@ -61,7 +61,7 @@ public static class Global
 
     public static string GetS3Path()
     {
-        return "file://" + (serverFolder ?? Path.Combine(Application.streamingAssetsPath, "server"));
+        return "file://" + Path.GetFullPath(serverFolder ?? Path.Combine(Application.streamingAssetsPath, "server"));
     }
 
     // Counts t down to zero; true on the frame it runs out.

@@ -17,7 +17,6 @@ namespace MelriLor.Core.Storage
 
         public object this[string key]
         {
-            get { return Values[key]; }
             set
             {
                 Values[key] = value;
