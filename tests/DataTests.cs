@@ -8,18 +8,24 @@ using UnityEngine.UI;
 using Xunit;
 
 // Profile, localisation, DLC packs, store and sign-in, each started the way the game starts them: through Bootstrap.
-public class DataTests
+public class DataTests : IDisposable
 {
-    // A clean machine: no objects, a fresh persistent-data folder, offline, the billing stand-in unpaid.
+    // Settings are static: leave them as a fresh start has them for the next test.
+    public void Dispose()
+    {
+        Global.serverFolder = null;
+        Global.currentLocS3Ver = 0;
+        Application.internetReachability = NetworkReachability.NotReachable;
+        BillingService.Paid = false;
+    }
+
+    // A clean machine: no objects, a fresh persistent-data folder.
     static string Fresh()
     {
         Engine.Reset();
         string dir = Path.Combine(Path.GetTempPath(), "sdk-data-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         Application.persistentDataPath = dir;
-        Application.internetReachability = NetworkReachability.NotReachable;
-        Global.serverFolder = null;
-        BillingService.Paid = false;
         return dir;
     }
 
@@ -251,7 +257,7 @@ public class DataTests
     }
 
     [Fact]
-    public void APaidPurchaseIsKeptAcrossARestartAndRestored()
+    public void APaidPurchaseIsKeptAcrossARestart()
     {
         Fresh();
         Boot();
@@ -266,7 +272,6 @@ public class DataTests
         Boot();
         Assert.True(StoreManager.Instance.Catalogue["UnlockAll"].Purchased);
         Assert.False(StoreManager.Instance.Catalogue["NoAds"].Purchased);
-        BillingService.Paid = false;
     }
 
     [Fact]

@@ -74,7 +74,7 @@ public class BallDispatcher : MonoBehaviour
 		for (int i = 0; i < max_balls; i++)
 		{
 			int index = UnityEngine.Random.Range(0, count);
-			BallPath ballPath = this.available_paths[index];
+			BallPath ballPath = new BallPath { type = this.available_paths[index].type, location = this.available_paths[index].location, velocity = this.available_paths[index].velocity };
 			ballPath.delay = this.min_ball_interval + UnityEngine.Random.Range(0f, this.max_ball_interval - this.min_ball_interval);
 			this.ball_queue.AddLast(ballPath);
 		}

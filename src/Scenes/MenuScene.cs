@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -16,9 +17,13 @@ public static class MenuScene
         root.AddComponent<AudioManager>();
         root.AddComponent<SIFGameContext>();
         Transform templates = MenuViews.Node(root.transform, "templates", false).transform;
+        GameObject cameraUI = MenuViews.Node(root.transform, "camera_ui");
+        bootstrap.cameraUI = cameraUI.AddComponent<Camera>();
+        cameraUI.AddComponent<AudioListener>();
 
         GameObject menuObject = MenuViews.Node(root.transform, "MainMenu", false);
         MainMenu mm = menuObject.AddComponent<MainMenu>();
+        bootstrap.mainMenu = menuObject;
         mm.inputBlocker = MenuViews.Pic(menuObject.transform, "input_blocker", false);
         mm.logoCamera = MenuViews.Node(menuObject.transform, "logo_camera", false).AddComponent<Camera>();
         mm.shared = MenuViews.Node(menuObject.transform, "shared");
@@ -100,6 +105,10 @@ public static class MenuScene
         mm.backButton = Part(m, "btn_store_back", "BACK");
         mm.playButton2 = Part(m, "btn_play2", "PLAY");
         mm.itemPrefab = ItemPrefab(templates);
+        mm.environmentItems = new List<Item>();
+        mm.ballItems = new List<Item>();
+        mm.mascotItems = new List<Item>();
+        mm.extrasItems = new List<Item>();
 
         Transform popups = MenuViews.Node(root.transform, "popups").transform;
         Transform panel;

@@ -3,13 +3,10 @@
 namespace MelriLor.Store
 {
     using System;
-    using System.Collections.Generic;
 
     public static class BillingService
     {
         public static bool Paid = false;    // set by tests only
-
-        private static List<string> s_bought = new List<string>();
 
         public static bool Connect()
         {
@@ -23,13 +20,12 @@ namespace MelriLor.Store
                 failed("Payment declined");
                 return;
             }
-            s_bought.Add(sku);
             succeeded("receipt:" + sku, Guid.NewGuid().ToString());
         }
 
         public static void Restore(Action<string[]> finished, Action<string> failed)
         {
-            finished(s_bought.ToArray());
+            finished(new string[0]);
         }
     }
 }

@@ -17,10 +17,11 @@ namespace MelriLor.Core
     public class WebView : IDisposable
     {
         public WebView(string closeButtonName) { }
-        public bool Loaded { get { return false; } }
-        public bool Closed { get { return false; } }
-        public void Load(Uri url) { }
-        public void Show() { }
+        // Nothing is fetched or shown: a load is done at once, and the player closes the page as soon as it shows.
+        public bool Loaded { get; private set; }
+        public bool Closed { get; private set; }
+        public void Load(Uri url) { Loaded = true; }
+        public void Show() { Closed = true; }
         public void Dispose() { }
     }
 }

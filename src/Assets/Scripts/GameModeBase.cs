@@ -1605,7 +1605,7 @@ public class GameModeBase : MonoBehaviour {
         ball_state.ball_hit_score_trigger = true;
 
         Rigidbody2D ball_body = collider.gameObject.GetComponent<Rigidbody2D>();
-        ball_dragger.Drop(ball_body);
+        ball_dragger.Drop(ball_body, 0f);
 
         if (ball_state.ball_hit_bottoms_up_trigger && ball_body != null) {
             if (ball_state.type == BallType.STANDARD_BALL && !ball_state.ball_scored && !ball_state.bottoms_up) {

@@ -125,7 +125,7 @@ public class BallState:MonoBehaviour
         Vector3 screenPos = SIFGameWorld.instance.WorldToScreenCoordinates(physicsAttachment.attachment.transform.position);
         float screenBorderWidth = SIFGameWorld.instance.GetScreenWidth() * 0.05f;
         float maxWidth = SIFGameWorld.instance.GetScreenWidth() + screenBorderWidth;
-        float maxHeight = SIFGameWorld.instance.GetScreenWidth() + screenBorderWidth;
+        float maxHeight = SIFGameWorld.instance.GetScreenHeight() + screenBorderWidth;
         if (screenPos.x >= maxWidth || screenPos.x <= -screenBorderWidth || screenPos.y <= -screenBorderWidth || screenPos.y >= maxHeight)
         {
             Vector2 exit_velocity = new Vector2(screenPos.x > maxWidth ? screenPos.x - maxWidth : screenPos.x < 0 ? screenPos.x : 0,
@@ -187,7 +187,7 @@ public class BallState:MonoBehaviour
     {
         switch(type)
         {
-            case BallType.BALL: 
+            case BallType.STANDARD_BALL: 
                 return "ball";
             case BallType.BAD_BALL: 
                 return "bad";

@@ -743,6 +743,7 @@ public class ResultsScreen : MonoBehaviour {
 
 			for (int i = number_of_level_ups; i < rank_increases.Count; i++) {
 				total_crowns += rank_increases[i].crown_bonus;
+				Profile.activeProfile.CrownsCurrency += rank_increases[i].crown_bonus;
 			}
 
 			break;

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+// The game's frame time for effects.
+public static class GameTime
+{
+    public static float DeltaTime
+    {
+        get { return Time.deltaTime; }
+    }
+}

@@ -1,0 +1,4 @@
+public enum ENVIRONMENT_ANIMATION_STATE
+{
+    ANIM_BOUNCE
+}

@@ -1,0 +1,6 @@
+public enum HUD_MASCOT_STATE
+{
+    HUD_MASCOT_BASE,
+    HUD_MASCOT_READY,
+    HUD_MASCOT_ACTIVE
+}

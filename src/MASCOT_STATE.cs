@@ -1,0 +1,7 @@
+public enum MASCOT_STATE
+{
+    INACTIVE,
+    INTRO,
+    ACTIVE,
+    OUTRO
+}

@@ -1,0 +1,7 @@
+public enum OvertimeTier
+{
+    NONE = -1,
+    BRONZE,
+    SILVER,
+    GOLD
+}

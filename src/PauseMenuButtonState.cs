@@ -1,0 +1,5 @@
+public enum PauseMenuButtonState
+{
+    BtnOff = 0,
+    BtnOn = 1
+}

@@ -1,0 +1,7 @@
+public enum WIDESCREEN_ANIMATION_STATE
+{
+    OPEN,
+    OPENING,
+    CLOSING,
+    CLOSED
+}

@@ -1,0 +1,365 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Xunit.Abstractions;
+
+// The game itself, played in the InGameUI scene loaded from a booted menu scene, driven by frames and the mouse.
+public class GameplayTests
+{
+    const float DT = 0.02f;
+    static Vector2 finger;
+    readonly ITestOutputHelper output;
+    public GameplayTests(ITestOutputHelper output) { this.output = output; }
+
+    // Boots the menu scene on a fresh profile (tutorial done) and loads the game in the given mode, up to play.
+    static GameModeBase Play(GameMode mode, Gesture trick = Gesture.INVALID_GESTURE)
+    {
+        Engine.Reset();
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "sdk-game-" + Guid.NewGuid().ToString("N"));
+        GameScenes.Register();
+        SceneManager.LoadSceneAsync("Menu", LoadSceneMode.Additive);
+        for (int i = 0; i < 100 && (Bootstrap.Instance == null || !Bootstrap.Instance.mainMenu.activeSelf); i++) Engine.Step(DT);
+        Profile.activeProfile.TutorialCompleted = true;
+        SIFGameContext.instance.game_mode_user_params.game_mode = mode;
+        SIFGameContext.instance.game_mode_user_params.tutorial_trick = trick;
+        Bootstrap.Instance.SceneManager.LoadScene("InGameUI");
+        Step(0.1f);
+        GameModeBase game = Engine.FindLive<GameModeBase>().Single();
+        for (int i = 0; i < 500 && game.curr_phase <= GAME_PHASE.PHASE_321; i++) Engine.Step(DT);
+        return game;
+    }
+
+    static void Step(float seconds)
+    {
+        for (float t = 0; t < seconds; t += DT) Engine.Step(DT);
+    }
+
+    // The next standard ball thrown in, once it is on screen.
+    static BallState NextBall()
+    {
+        BallState ball = null;
+        for (int i = 0; i < 500 && ball == null; i++)
+        {
+            Engine.Step(DT);
+            ball = SIFGameWorld.instance.ballsSpawned.FirstOrDefault(b => b != null && b.body != null && b.type == BallType.STANDARD_BALL && !b.ball_touched);
+        }
+        Step(0.1f);
+        return ball;
+    }
+
+    static void Mouse() { Input.SetMousePosition(SIFGameWorld.instance.WorldToScreenCoordinates(finger)); }
+
+    // Puts the finger down at a physics point.
+    static void Touch(Vector2 at)
+    {
+        finger = at;
+        Mouse();
+        Input.SetMouseButton(0, true);
+        Engine.Step(DT);
+    }
+
+    // Moves the held finger to each point in turn, 0.2 units a frame.
+    static void MoveTo(params Vector2[] points)
+    {
+        foreach (Vector2 to in points)
+            while ((to - finger).magnitude > 0.001f)
+            {
+                Vector2 d = to - finger;
+                finger += d.magnitude > 0.2f ? d.normalized * 0.2f : d;
+                Mouse();
+                Engine.Step(DT);
+            }
+    }
+
+    static void Release()
+    {
+        Input.SetMouseButton(0, false);
+        Engine.Step(DT);
+    }
+
+    // Draws part of a circle with the held finger, one point a frame.
+    static void Circle(Vector2 center, float radius, float from_degrees, float to_degrees, int steps)
+    {
+        for (int i = 0; i <= steps; i++)
+        {
+            float a = (from_degrees + (to_degrees - from_degrees) * i / steps) * Mathf.PI / 180f;
+            finger = center + new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * radius;
+            Mouse();
+            Engine.Step(DT);
+        }
+    }
+
+    static Vector2 Hoop(float y) { return new Vector2(SIFGameWorld.instance.GetHoopCenter().x, y); }
+
+    // Grabs the next ball and lets it go over the hoop.
+    static BallState Dunk()
+    {
+        BallState ball = NextBall();
+        Touch(ball.body.position);
+        MoveTo(new Vector2(ball.body.position.x, 3.5f), Hoop(3.5f), Hoop(3f));
+        Release();
+        Step(0.5f);
+        return ball;
+    }
+
+    [Fact]
+    public void BallsAreDispatchedInSets()
+    {
+        Play(GameMode.PHASE_TIMER_MODE);
+        GameEventManager events = SIFGameWorld.instance.GetGameEvents();
+        int spawned = 0;
+        var sets = new System.Collections.Generic.List<int>();
+        events.OnBallSpawned.AddListener(ball => spawned++);
+        events.OnSetComplete.AddListener(id => sets.Add(spawned));
+        Step(8f);
+        Assert.Equal(new[] { 3, 6 }, sets);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void ABallLetGoOverTheHoopFallsThroughBothTriggersAndScores()
+    {
+        GameModeBase game = Play(GameMode.PHASE_TIMER_MODE);
+        BallState ball = Dunk();
+        Step(1f);
+        Assert.True(ball.ball_hit_score_trigger && ball.ball_hit_bottoms_up_trigger && ball.ball_scored);
+        Assert.Equal(10, game.score);
+        Assert.Equal("10", GameHud.instance.score_label.text);
+        Assert.Equal("Dunk Streak: 1", GameHud.instance.dunk_streak.text);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void AWindmillDrawnWhileHoldingABallIsScoredAsACombo()
+    {
+        GameModeBase game = Play(GameMode.PHASE_TIMER_MODE);
+        BallState ball = NextBall();
+        Touch(ball.body.position);
+        Vector2 center = Hoop(3.8f) + new Vector2(1.2f, 0f);
+        MoveTo(center + new Vector2(-0.6f, 1.04f));
+        Circle(center, 1.2f, -240f, 180f, 250);
+        MoveTo(Hoop(2.2f));
+        Release();
+        Step(1f);
+        Assert.Equal(10 + 10, game.score);
+        Assert.Equal(1, GestureTracker.instance.GetNumUniqueChains());
+        Assert.Equal(1, Engine.FindLive<Transform>().Count(t => t.name == "WINDMILL" && t.gameObject.activeSelf));
+    }
+
+    [Fact]
+    public void ABottomsUpThenAnAlleyOopThenADunkScoreATwoTrickCombo()
+    {
+        GameModeBase game = Play(GameMode.PHASE_TIMER_MODE);
+        BallState ball = NextBall();
+        Touch(ball.body.position);
+        MoveTo(new Vector2(ball.body.position.x, 3.5f), Hoop(1.0f), Hoop(0.6f), Hoop(1.4f));
+        Release();
+        Assert.True(ball.bottoms_up);
+        for (int i = 0; i < 200 && !ball.ball_tossed; i++) Engine.Step(DT);
+        Step(0.5f);
+        Assert.True(ball.body.position.y > 8f && ball.body.position.y < 12f);
+        Touch(ball.body.position);
+        Assert.Equal("x2 COMBO", GameHud.instance.combo_string.text);
+        MoveTo(Hoop(3.5f), Hoop(3f));
+        Release();
+        Step(1f);
+        Assert.Equal(18 + 16 + 10, game.score);
+    }
+
+    static int FoulIconsLeft()
+    {
+        return GameHud.instance.fouls_root.GetComponentsInChildren<Image>().Length;
+    }
+
+    [Fact]
+    public void ADroppedBallEndsTheStreakAndIsAFoulInArcade()
+    {
+        Play(GameMode.PHASE_SURVIVAL_MODE);
+        Dunk();
+        Assert.Equal("Dunk Streak: 1", GameHud.instance.dunk_streak.text);
+        int icons = FoulIconsLeft();
+        bool dropped = false;
+        SIFGameWorld.instance.GetGameEvents().OnBallDestroyed.AddListener(ball => dropped = true);
+        for (int i = 0; i < 500 && !dropped; i++) Engine.Step(DT);
+        Assert.Equal("Dunk Streak: 0", GameHud.instance.dunk_streak.text);
+        Assert.Equal(icons - 1, FoulIconsLeft());
+    }
+
+    [Fact]
+    public void ADunkedBombExplodesAndClearsTheCourt()
+    {
+        GameModeBase game = Play(GameMode.PHASE_TIMER_MODE);
+        NextBall();
+        GameObject bomb = game.GetBallDispatcher().SpawnBall("BadBall", new Vector3(10f, 0f, 0f), new Vector2(-3f, 14f));
+        Step(0.2f);
+        Touch(bomb.GetComponent<Rigidbody2D>().position);
+        MoveTo(Hoop(3.5f), Hoop(2.2f));
+        Release();
+        Step(0.2f);
+        Assert.Empty(SIFGameWorld.instance.ballsSpawned);
+        Assert.True(game.GetBallDispatcher().pause_time > 0f);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void ASwattedBombCounts()
+    {
+        GameModeBase game = Play(GameMode.PHASE_TIMER_MODE);
+        GameObject bomb = game.GetBallDispatcher().SpawnBall("BadBall", new Vector3(10f, 0f, 0f), new Vector2(-3f, 14f));
+        Step(0.2f);
+        Touch(bomb.GetComponent<Rigidbody2D>().position);
+        MoveTo(new Vector2(23f, 5f));
+        Release();
+        Assert.Equal(1, Profile.activeProfile.BombsSwatted);
+        Assert.False(bomb);
+    }
+
+    [Fact]
+    public void TheFullMascotMeterCallsTheRobotForItsTime()
+    {
+        GameModeBase game = Play(GameMode.PHASE_TIMER_MODE);
+        game.mascot_fill_rate = 1f;
+        Dunk();
+        Assert.Equal(HUD_MASCOT_STATE.HUD_MASCOT_READY, GameHud.instance.mascot_meter.mascot_state);
+        GameHud.instance.ButtonPressed((int)HUD_BUTTON.HUD_BUTTON_MASCOT);
+        Step(0.1f);
+        Assert.Equal(MASCOT_STATE.ACTIVE, game.mascot_state);
+        Assert.All(game.GetBallDispatcher().GetPaths(), path => Assert.Equal("BadBall", path.type));
+        Step(8.5f);
+        Assert.Equal(MASCOT_STATE.ACTIVE, game.mascot_state);
+        Step(1f);
+        Assert.Equal(MASCOT_STATE.INACTIVE, game.mascot_state);
+        Assert.Contains(game.GetBallDispatcher().GetPaths(), path => path.type == "StandardBall");
+        Assert.Equal(1, game.mascots_used);
+    }
+
+    [Fact]
+    public void HangingOnTheHoopAfterADunkScoresHangTime()
+    {
+        GameModeBase game = Play(GameMode.PHASE_TIMER_MODE);
+        BallState ball = NextBall();
+        Touch(ball.body.position);
+        MoveTo(new Vector2(ball.body.position.x, 3.5f), Hoop(3.5f), Hoop(2.2f));
+        Step(0.5f);
+        Assert.True(ball.ball_scored);
+        int hanging = game.score;
+        Assert.True(hanging > 10);
+        Step(0.5f);
+        Assert.True(game.score > hanging);
+        Release();
+        hanging = game.score;
+        Step(0.5f);
+        Assert.Equal(hanging, game.score);
+        Assert.True(Profile.activeProfile.TotalHangtime > 0f);
+    }
+
+    [Fact]
+    public void OvertimeStartsAtItsScoreTierAndItsCrownsReachTheResults()
+    {
+        GameModeBase game = Play(GameMode.PHASE_TIMER_MODE);
+        Step(0.1f);
+        Assert.Equal(OvertimeTier.NONE, game.CalculateOvertime(499));
+        game.IncreaseScore(2500, 0f);
+        Assert.Equal(OvertimeTier.SILVER, game.CalculateOvertime(game.score));
+        Assert.Equal(Localization.Instance.Translate("OVERTIME_SILVER"), GameHud.instance.overtime_description.GetComponent<Text>().text);
+        GameHud.instance.SetTimer(0.05f);
+        Step(3f);
+        Assert.Equal(GAME_PHASE.PHASE_OVERTIME, game.curr_phase);
+        Assert.True(GameHud.instance.IsOvertimePopupUp());
+        GameHud.instance.ButtonPressed((int)HUD_BUTTON.HUD_BUTTON_OVERTIME_POPUP);
+        Step(1f);
+        Assert.Contains(SIFGameWorld.instance.ballsSpawned, b => b != null && b.type >= BallType.BRONZE_BALL);
+        for (int i = 0; i < 2000 && game.curr_phase != GAME_PHASE.PHASE_RESULTS; i++) Engine.Step(DT);
+        Assert.Equal(GAME_PHASE.PHASE_RESULTS, game.curr_phase);
+    }
+
+    [Fact]
+    public void TimeAttackEndsWhenTheHudTimerRunsOutAndTheResultsReachTheProfile()
+    {
+        GameModeBase game = Play(GameMode.PHASE_TIMER_MODE);
+        int crowns = Profile.activeProfile.CrownsCurrency;
+        Dunk();
+        Assert.InRange(int.Parse(GameHud.instance.hud_timer.label.text), 55, 59);
+        for (int i = 0; i < 4000 && game.curr_phase == GAME_PHASE.PHASE_GAME; i++) Engine.Step(DT);
+        Assert.Equal(GAME_PHASE.PHASE_GAME_OVER, game.curr_phase);
+        Assert.InRange(game.total_game_time, 59.5f, 60.5f);
+        Step(3.5f);
+        Assert.Equal(GAME_PHASE.PHASE_RESULTS, game.curr_phase);
+        Assert.True(game.final_score >= game.score && game.score == 10);
+        Assert.Equal(4, GameHud.instance.results_screen.GetBonusVector().Count);
+        Assert.True(GameHud.instance.results_screen.results_root.activeSelf);
+        Assert.Equal(game.final_score, Profile.activeProfile.GetHighScore(ModeHighScore.TimeTrial));
+        Assert.Equal(crowns + 5, Profile.activeProfile.CrownsCurrency);
+        Assert.Equal(1, Profile.activeProfile.GamesPlayed);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void ArcadeEndsAtTheThirdFoulAndSuddenDeathAtTheFirst()
+    {
+        GameModeBase game = Play(GameMode.PHASE_SURVIVAL_MODE);
+        int dropped = 0;
+        SIFGameWorld.instance.GetGameEvents().OnBallDestroyed.AddListener(ball => dropped++);
+        for (int i = 0; i < 1000 && dropped < 1; i++) Engine.Step(DT);
+        Step(0.1f);
+        Assert.Equal(GAME_PHASE.PHASE_GAME, game.curr_phase);
+        for (int i = 0; i < 2000 && dropped < 3; i++) Engine.Step(DT);
+        Step(0.1f);
+        Assert.Equal(GAME_PHASE.PHASE_GAME_OVER, game.curr_phase);
+        Assert.Equal(0, FoulIconsLeft());
+
+        game = Play(GameMode.PHASE_SUDDEN_DEATH_MODE);
+        dropped = 0;
+        SIFGameWorld.instance.GetGameEvents().OnBallDestroyed.AddListener(ball => dropped++);
+        for (int i = 0; i < 1000 && dropped < 1; i++) Engine.Step(DT);
+        Engine.Step(DT);
+        Assert.Equal(GAME_PHASE.PHASE_GAME_OVER, game.curr_phase);
+        Step(4f);
+        Assert.Equal(GAME_PHASE.PHASE_RESULTS, game.curr_phase);
+        Assert.Equal(game.final_score, Profile.activeProfile.GetHighScore(ModeHighScore.SuddenDeath));
+    }
+
+    [Fact]
+    public void PauseStopsTheGameAndResumeRestartAndQuitWork()
+    {
+        GameModeBase game = Play(GameMode.PHASE_TIMER_MODE);
+        Step(1f);
+        GameHud hud = GameHud.instance;
+        hud.ButtonPressed((int)HUD_BUTTON.HUD_BUTTON_PAUSE);
+        float time = hud.hud_timer.time;
+        Step(1f);
+        Assert.True(hud.pause_menu.activeSelf);
+        Assert.Equal(time, hud.hud_timer.time);
+        hud.ButtonPressed((int)HUD_BUTTON.HUD_BUTTON_RESUME);
+        Step(1f);
+        Assert.False(hud.pause_menu.activeSelf);
+        Assert.True(hud.hud_timer.time < time);
+
+        hud.ButtonPressed((int)HUD_BUTTON.HUD_BUTTON_RESTART);
+        Step(0.5f);
+        GameModeBase restarted = Engine.FindLive<GameModeBase>().Single();
+        Assert.NotSame(game, restarted);
+        Assert.Equal(GAME_PHASE.PHASE_INTRO, restarted.curr_phase);
+
+        Step(5f);
+        GameHud.instance.ButtonPressed((int)HUD_BUTTON.HUD_BUTTON_QUIT);
+        Step(0.5f);
+        Assert.Empty(Engine.FindLive<GameModeBase>());
+        Assert.Null(GameObject.Find("InGameUI"));
+        Assert.True(MainMenu.Instance.gameObject.activeInHierarchy);
+        Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void TrickPracticeSetsUpTheTrickChosenInTheTrickBible()
+    {
+        Play(GameMode.PHASE_TRICK_TUTORIAL, Gesture.TOMAHAWK);
+        GameModeBase game = Engine.FindLive<GameModeBase>().Single();
+        Assert.Equal(Gesture.TOMAHAWK, game.tutorial_trick);
+        Assert.True(GameHud.instance.tutorial_screen.root.activeSelf);
+    }
+}
