@@ -1,29 +1,28 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
-// The game itself, played in the InGameUI scene loaded from a booted menu scene, driven by frames and the mouse.
+// The game itself: the InGameUI scene loaded from the booted menu scene, played by frames and the mouse (one finger).
+// Positions are physics (Box2D) points; the hoop's opening is at Hoop(y).
 public class GameplayTests
 {
     const float DT = 0.02f;
     static Vector2 finger;
-    readonly ITestOutputHelper output;
-    public GameplayTests(ITestOutputHelper output) { this.output = output; }
 
-    // Boots the menu scene on a fresh profile (tutorial done) and loads the game in the given mode, up to play.
-    static GameModeBase Play(GameMode mode, Gesture trick = Gesture.INVALID_GESTURE)
+    // Boots the menu scene on a fresh profile and loads the game in the given mode; runs it to the start of play.
+    static GameModeBase Play(GameMode mode, Gesture trick = Gesture.INVALID_GESTURE, bool tutorial_completed = true)
     {
         Engine.Reset();
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "sdk-game-" + Guid.NewGuid().ToString("N"));
         GameScenes.Register();
         SceneManager.LoadSceneAsync("Menu", LoadSceneMode.Additive);
         for (int i = 0; i < 100 && (Bootstrap.Instance == null || !Bootstrap.Instance.mainMenu.activeSelf); i++) Engine.Step(DT);
-        Profile.activeProfile.TutorialCompleted = true;
+        Profile.activeProfile.TutorialCompleted = tutorial_completed;
         SIFGameContext.instance.game_mode_user_params.game_mode = mode;
         SIFGameContext.instance.game_mode_user_params.tutorial_trick = trick;
         Bootstrap.Instance.SceneManager.LoadScene("InGameUI");
@@ -38,28 +37,32 @@ public class GameplayTests
         for (float t = 0; t < seconds; t += DT) Engine.Step(DT);
     }
 
-    // The next standard ball thrown in, once it is on screen.
-    static BallState NextBall()
+    static Vector2 Hoop(float y) { return new Vector2(SIFGameWorld.instance.GetHoopCenter().x, y); }
+
+    // The next ball of this type that nobody touched yet, once it is on screen.
+    static BallState NextBall(BallType type = BallType.STANDARD_BALL)
     {
         BallState ball = null;
         for (int i = 0; i < 500 && ball == null; i++)
         {
             Engine.Step(DT);
-            ball = SIFGameWorld.instance.ballsSpawned.FirstOrDefault(b => b != null && b.body != null && b.type == BallType.STANDARD_BALL && !b.ball_touched);
+            ball = SIFGameWorld.instance.ballsSpawned.FirstOrDefault(b => b != null && b.body != null && b.type == type && !b.ball_touched);
         }
         Step(0.1f);
         return ball;
     }
 
-    static void Mouse() { Input.SetMousePosition(SIFGameWorld.instance.WorldToScreenCoordinates(finger)); }
-
-    // Puts the finger down at a physics point.
-    static void Touch(Vector2 at)
+    static void Finger(Vector2 at)
     {
         finger = at;
-        Mouse();
-        Input.SetMouseButton(0, true);
+        Input.SetMousePosition(SIFGameWorld.instance.WorldToScreenCoordinates(at));
         Engine.Step(DT);
+    }
+
+    static void Touch(Vector2 at)
+    {
+        Input.SetMouseButton(0, true);
+        Finger(at);
     }
 
     // Moves the held finger to each point in turn, 0.2 units a frame.
@@ -67,12 +70,7 @@ public class GameplayTests
     {
         foreach (Vector2 to in points)
             while ((to - finger).magnitude > 0.001f)
-            {
-                Vector2 d = to - finger;
-                finger += d.magnitude > 0.2f ? d.normalized * 0.2f : d;
-                Mouse();
-                Engine.Step(DT);
-            }
+                Finger(finger + ((to - finger).magnitude > 0.2f ? (to - finger).normalized * 0.2f : to - finger));
     }
 
     static void Release()
@@ -81,21 +79,7 @@ public class GameplayTests
         Engine.Step(DT);
     }
 
-    // Draws part of a circle with the held finger, one point a frame.
-    static void Circle(Vector2 center, float radius, float from_degrees, float to_degrees, int steps)
-    {
-        for (int i = 0; i <= steps; i++)
-        {
-            float a = (from_degrees + (to_degrees - from_degrees) * i / steps) * Mathf.PI / 180f;
-            finger = center + new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * radius;
-            Mouse();
-            Engine.Step(DT);
-        }
-    }
-
-    static Vector2 Hoop(float y) { return new Vector2(SIFGameWorld.instance.GetHoopCenter().x, y); }
-
-    // Grabs the next ball and lets it go over the hoop.
+    // Grabs the next ball, carries it over the hoop and lets it go.
     static BallState Dunk()
     {
         BallState ball = NextBall();
@@ -106,13 +90,29 @@ public class GameplayTests
         return ball;
     }
 
+    // Swings the held ball round a 420 degree circle (drawn counter-clockwise, slowly enough to fill the ball's
+    // path history) that ends going down into the hoop.
+    static void Windmill()
+    {
+        Vector2 center = Hoop(3.8f) + new Vector2(1.2f, 0f);
+        MoveTo(center + new Vector2(-0.6f, 1.04f));
+        for (int i = 0; i <= 250; i++)
+        {
+            float a = (-240f + 420f * i / 250) * Mathf.PI / 180f;
+            Finger(center + new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * 1.2f);
+        }
+        MoveTo(Hoop(2.2f));
+        Release();
+        Step(1f);
+    }
+
     [Fact]
     public void BallsAreDispatchedInSets()
     {
         Play(GameMode.PHASE_TIMER_MODE);
         GameEventManager events = SIFGameWorld.instance.GetGameEvents();
         int spawned = 0;
-        var sets = new System.Collections.Generic.List<int>();
+        var sets = new List<int>();
         events.OnBallSpawned.AddListener(ball => spawned++);
         events.OnSetComplete.AddListener(id => sets.Add(spawned));
         Step(8f);
@@ -137,14 +137,8 @@ public class GameplayTests
     public void AWindmillDrawnWhileHoldingABallIsScoredAsACombo()
     {
         GameModeBase game = Play(GameMode.PHASE_TIMER_MODE);
-        BallState ball = NextBall();
-        Touch(ball.body.position);
-        Vector2 center = Hoop(3.8f) + new Vector2(1.2f, 0f);
-        MoveTo(center + new Vector2(-0.6f, 1.04f));
-        Circle(center, 1.2f, -240f, 180f, 250);
-        MoveTo(Hoop(2.2f));
-        Release();
-        Step(1f);
+        Touch(NextBall().body.position);
+        Windmill();
         Assert.Equal(10 + 10, game.score);
         Assert.Equal(1, GestureTracker.instance.GetNumUniqueChains());
         Assert.Equal(1, Engine.FindLive<Transform>().Count(t => t.name == "WINDMILL" && t.gameObject.activeSelf));
@@ -361,5 +355,26 @@ public class GameplayTests
         GameModeBase game = Engine.FindLive<GameModeBase>().Single();
         Assert.Equal(Gesture.TOMAHAWK, game.tutorial_trick);
         Assert.True(GameHud.instance.tutorial_screen.root.activeSelf);
+    }
+
+    [Fact]
+    public void TheFirstGameTeachesADunkASwatAndAWindmillBeforePlay()
+    {
+        GameModeBase game = Play(GameMode.PHASE_TIMER_MODE, Gesture.INVALID_GESTURE, false);
+        Assert.Equal(GAME_PHASE.PHASE_TUTORIAL, game.curr_phase);
+        Dunk();
+        Step(2f);
+        Touch(NextBall(BallType.BAD_BALL).body.position);
+        MoveTo(new Vector2(23f, 5f));
+        Release();
+        Step(2f);
+        Assert.Equal(Gesture.WINDMILL, game.tutorial_trick);
+        GameHud.instance.ButtonPressed((int)HUD_BUTTON.HUD_TUTORIAL_CONTINUE);
+        Touch(NextBall().body.position);
+        Windmill();
+        Step(1f);
+        Assert.True(Profile.activeProfile.TutorialCompleted);
+        Assert.Equal(GAME_PHASE.PHASE_321, game.curr_phase);
+        Assert.Empty(Engine.Errors);
     }
 }

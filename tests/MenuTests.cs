@@ -40,7 +40,7 @@ public class MenuTests
         return saved;
     }
 
-    // Item select after Time Attack, on the given category.
+    // The store (item select), opened by choosing Time Attack.
     static MainMenu Store(bool online = false)
     {
         MainMenu menu = Boot(online);

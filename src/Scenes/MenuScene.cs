@@ -86,7 +86,7 @@ public static class MenuScene
         mm.trickBibleBack = Part(m, "btn_trickbible_back", "BACK");
 
         mm.storeHeading = Part(m, "store_heading");
-        mm.storeHeadingText = MenuViews.Label(mm.storeHeading.transform, "text", "");
+        mm.storeHeadingText = MenuViews.Label(mm.storeHeading.transform, "store_heading", "");
         mm.scrollTransition = Part(m, "store_scroll");
         mm.environmentMovable = MenuViews.Node(mm.scrollTransition.transform, "courts");
         mm.mascotMovable = MenuViews.Node(mm.scrollTransition.transform, "mascots");
@@ -99,7 +99,7 @@ public static class MenuScene
         mm.ballsButtonState = Tab(tabs, "BALLS", out mm.ballsAffordable, out mm.ballsNew);
         mm.extrasButtonState = Tab(tabs, "EXTRAS", out mm.extrasAffordable, out mm.extrasNew);
         mm.storeCrownCounter = Part(m, "crown_counter");
-        mm.storeCrownCount = MenuViews.Label(mm.storeCrownCounter.transform, "count", "0");
+        mm.storeCrownCount = MenuViews.Label(mm.storeCrownCounter.transform, "crowns", "0");
         mm.storeBuyCrowns = Part(m, "btn_buycrowns", "GET CROWNS");
         mm.restorePurchases = Part(m, "btn_restore", "RESTORE PURCHASES");
         mm.backButton = Part(m, "btn_store_back", "BACK");
@@ -149,10 +149,11 @@ public static class MenuScene
         StoreItemDescriptionMenuUI description = Popup<StoreItemDescriptionMenuUI>(popups, "store_item_description", out panel);
         description.heading = MenuViews.Label(panel, "heading", "");
         description.description = MenuViews.Label(panel, "description", "");
+        MenuViews.Label(panel, "btn_close", "CLOSE");
         GenericConfirmationMenu confirmation = Popup<GenericConfirmationMenu>(popups, "confirmation", out panel);
         confirmation.description = MenuViews.Label(panel, "description", "");
         confirmation.confirmationButton = MenuViews.Pic(panel, "btn_confirm").AddComponent<Button>();
-        confirmation.confirmationButtonText = MenuViews.Label(confirmation.confirmationButton.transform, "text", "");
+        confirmation.confirmationButtonText = MenuViews.Label(confirmation.confirmationButton.transform, "btn_confirm", "");
         confirmation.closeButton = MenuViews.Label(panel, "btn_close", "CLOSE").gameObject.AddComponent<Button>();
         Popup<GenericWaitMenuUI>(popups, "wait", out panel).description = MenuViews.Label(panel, "description", "");
         Popup<InformationPopupMenuUI>(popups, "information", out panel).description = MenuViews.Label(panel, "description", "");
@@ -175,7 +176,7 @@ public static class MenuScene
     {
         GameObject part = MenuViews.Pic(parent, name, false);
         if (text != null)
-            MenuViews.Label(part.transform, "text", text);
+            MenuViews.Label(part.transform, name, text);
         Transition transition = part.AddComponent<Transition>();
         transition.targetObject = part;
         return transition;
@@ -191,7 +192,7 @@ public static class MenuScene
     static SpriteState Tab(Transform parent, string text, out GameObject affordable, out GameObject isNew)
     {
         GameObject tab = MenuViews.Pic(parent, "tab_" + text.ToLower());
-        MenuViews.Label(tab.transform, "text", text);
+        MenuViews.Label(tab.transform, "tab_" + text.ToLower(), text);
         affordable = MenuViews.Pic(tab.transform, "affordable", false);
         isNew = MenuViews.Pic(tab.transform, "new", false);
         return States(tab);
@@ -246,7 +247,7 @@ public static class MenuScene
         item.title = MenuViews.Label(card.transform, "title", "");
         item.detail = MenuViews.Label(card.transform, "detail", "");
         item.buttonColor = MenuViews.Pic(card.transform, "button").GetComponent<Image>();
-        item.buttonText = MenuViews.Label(item.buttonColor.transform, "text", "");
+        item.buttonText = MenuViews.Label(item.buttonColor.transform, "button", "");
         item.priceContainer = MenuViews.Pic(card.transform, "price");
         item.crownPrice = MenuViews.Label(item.priceContainer.transform, "crowns", "");
         item.infoButton = MenuViews.Label(card.transform, "btn_info", "INFO").gameObject;
