@@ -33,7 +33,7 @@ namespace UnityEngine
 
     public sealed class Random
     {
-        static readonly System.Random rng = new System.Random();
+        static readonly System.Random rng = new System.Random(1); // a fixed seed: runs of the host repeat exactly
         public static int Range(int min, int max) => max > min ? rng.Next(min, max) : min;
         public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
         public static float value => (float)rng.NextDouble();
