@@ -1,11 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Xml;
 using MelriLor.Store;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game;
 
 // Profile, localisation, DLC packs, store and sign-in, each started the way the game starts them: through Bootstrap.
 public class DataTests : IDisposable
@@ -15,48 +15,16 @@ public class DataTests : IDisposable
     {
         Global.serverFolder = null;
         Global.currentLocS3Ver = 0;
-        Application.internetReachability = NetworkReachability.NotReachable;
         BillingService.Paid = false;
     }
 
-    // A clean machine: no objects, a fresh persistent-data folder.
-    static string Fresh()
-    {
-        Engine.Reset();
-        string dir = Path.Combine(Path.GetTempPath(), "sdk-data-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        Application.persistentDataPath = dir;
-        return dir;
-    }
-
-    // Starts the game as the menu scene does (Bootstrap first) and runs frames until the main menu is shown.
-    // A new start has no packs registered yet: those of the last start are unloaded through Dlc.
-    static Bootstrap Boot()
-    {
-        Engine.Reset();
-        XmlDocument doc = new XmlDocument();
-        foreach (string id in Dlc.GetBundleIDs())
-        {
-            doc.LoadXml("<Pack Id=\"" + id + "\"/>");
-            Dlc.UnloadPack(new DlcPack(doc.DocumentElement));
-        }
-        Bootstrap bootstrap = new GameObject("Menu").AddComponent<Bootstrap>();
-        bootstrap.mainMenu = new GameObject("MainMenu");
-        bootstrap.mainMenu.SetActive(false);
-        for (int i = 0; i < 50 && !bootstrap.mainMenu.activeSelf; i++) Engine.Step(0.02f);
-        Assert.True(bootstrap.mainMenu.activeSelf);
-        Assert.Empty(Engine.Errors);
-        return bootstrap;
-    }
-
-    // The game's server folder with its pack index (and optional files), reached as if online.
+    // The game's server folder with its pack index (and optional files).
     static string Server(string dir, string indexXml)
     {
         string server = Path.Combine(dir, "server");
         Directory.CreateDirectory(Path.Combine(server, "bundles", "Standalone"));
         File.WriteAllText(Path.Combine(server, "sdk_index.xml"), indexXml);
         Global.serverFolder = server;
-        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         return server;
     }
 
@@ -64,7 +32,7 @@ public class DataTests : IDisposable
     public void FirstStartCreatesAndSavesANewProfile()
     {
         string dir = Fresh();
-        Boot();
+        Start();
 
         ProfileInstance profile = Profile.activeProfile;
         Assert.True(profile.localProfileIsNew);
@@ -79,7 +47,6 @@ public class DataTests : IDisposable
     [Fact]
     public void ProfileProgressOutlivesARestart()
     {
-        Fresh();
         Boot();
         ProfileInstance profile = Profile.activeProfile;
         profile.CrownsCurrency += 100;
@@ -90,7 +57,7 @@ public class DataTests : IDisposable
         profile.SetNewTutorial(Gesture.REBOUND, true);
         profile.Save();
 
-        Boot();
+        Start();
         profile = Profile.activeProfile;
         Assert.False(profile.localProfileIsNew);
         Assert.Equal(150, profile.CrownsCurrency);
@@ -120,10 +87,10 @@ public class DataTests : IDisposable
             writer.Write(1f);       // localisation version
         }
 
-        Boot();
+        Start();
         Assert.Equal(9, File.ReadAllBytes(Path.Combine(dir, "slamdunk.dat"))[3]);
 
-        Boot();
+        Start();
         Assert.False(Profile.activeProfile.localProfileIsNew);
         Assert.Equal(0.5f, Profile.activeProfile.SFXVolume);
         Assert.Equal(0.25f, Profile.activeProfile.MusicVolume);
@@ -135,7 +102,7 @@ public class DataTests : IDisposable
         string dir = Fresh();
         File.WriteAllBytes(Path.Combine(dir, "slamdunk.dat"), new byte[] { (byte)'S', (byte)'D', (byte)'K', 10 });
 
-        Boot();
+        Start();
         Assert.True(Profile.activeProfile.localProfileIsNew);
         Assert.Equal(1, Profile.activeProfile.GetItemCount("court_alley"));
     }
@@ -143,7 +110,6 @@ public class DataTests : IDisposable
     [Fact]
     public void ARankUpIsAnnouncedBeforeItIsTakenAndCapsTheXp()
     {
-        Fresh();
         Boot();
         ProfileInstance profile = Profile.activeProfile;
         RankUnlockInfo announced = null;
@@ -161,10 +127,9 @@ public class DataTests : IDisposable
     [Fact]
     public void TranslateGivesEnglishTextAndTranslatesALoadedScene()
     {
-        Fresh();
-        Bootstrap bootstrap = Boot();
-        Assert.Equal("PLEASE WAIT...", Localization.Instance.Translate("STORE_WAIT_TXT"));
-        Assert.Equal("NO SUCH KEY", Localization.Instance.Translate("NO SUCH KEY"));
+        Boot();
+        Assert.Equal("PLEASE WAIT...", Tr("STORE_WAIT_TXT"));
+        Assert.Equal("NO SUCH KEY", Tr("NO SUCH KEY"));
 
         UnityEngine.SceneManagement.SceneManager.RegisterScene("LocTest", () =>
         {
@@ -172,10 +137,10 @@ public class DataTests : IDisposable
             text.transform.SetParent(new GameObject("LocTest").transform);
             text.text = "SIGN_IN";
         });
-        bootstrap.SceneManager.LoadScene("LocTest");
+        Bootstrap.Instance.SceneManager.LoadScene("LocTest");
         Engine.Step(0.02f);
         Engine.Step(0.02f);
-        Assert.Equal("SIGN IN", Engine.FindLive<Text>().Single().text);
+        Assert.Equal("SIGN IN", Engine.FindLive<Text>().Single(t => t.name == "label").text);
     }
 
     [Fact]
@@ -186,8 +151,8 @@ public class DataTests : IDisposable
         File.WriteAllText(Path.Combine(server, "sdk_localization.xml"),
             "<localization version=\"2\"><loc key=\"SERVER_ONLY\" en=\"From the server\"/></localization>");
 
-        Boot();
-        Assert.Equal("From the server", Localization.Instance.Translate("SERVER_ONLY"));
+        Start(online: true);
+        Assert.Equal("From the server", Tr("SERVER_ONLY"));
         Assert.Equal(2f, Profile.CurrentLocLocalVer);
         Assert.True(File.Exists(Path.Combine(Global.GetCachePath(), "sdk_localization.xml")));
     }
@@ -203,7 +168,7 @@ public class DataTests : IDisposable
             "</Packs></Dlc>");
         File.WriteAllBytes(Path.Combine(server, "bundles", "Standalone", "dlc_court.bundle"), new byte[10001]);
 
-        Boot();
+        Start(online: true);
         Assert.Equal(new[] { "dlc_court" }, Dlc.PrepIndexPacks.Keys);
         Assert.True(File.Exists(Path.Combine(Global.GetCachePath(), "dlc_court.bundle", "3")));
         Assert.NotNull(AssetLoader.GetBundle("dlc_court"));
@@ -218,7 +183,7 @@ public class DataTests : IDisposable
             "<Pack Id=\"dlc_broken\" Url=\"bundles/{Platform}/dlc_broken.bundle\" MustHave=\"true\"/></Packs></Dlc>");
         File.WriteAllBytes(Path.Combine(server, "bundles", "Standalone", "dlc_broken.bundle"), new byte[100]);
 
-        Boot();
+        Start(online: true);
         Assert.Equal(PACK_STATUS.NOT_AVAILABLE, Dlc.GetPackStatus("dlc_broken").Status);
         Assert.False(AssetLoader.IsBundleLoaded("dlc_broken"));
         Assert.False(Directory.Exists(Path.Combine(Global.GetCachePath(), "dlc_broken.bundle")));
@@ -227,7 +192,6 @@ public class DataTests : IDisposable
     [Fact]
     public void TheShippedPacksLoadAndTheServerPackIsDownloaded()
     {
-        Fresh();
         Boot();
         Assert.Equal(PACK_STATUS.READY, Dlc.GetPackStatus("BuiltIn").Status);
         Assert.NotNull(AssetLoader.GetBundle("alley"));
@@ -238,7 +202,6 @@ public class DataTests : IDisposable
     [Fact]
     public void TheCatalogueComesFromItsDataAndAPurchaseEndsUnpaid()
     {
-        Fresh();
         Boot();
         StoreManager store = StoreManager.Instance;
         Assert.True(store.StoreReady);
@@ -259,7 +222,6 @@ public class DataTests : IDisposable
     [Fact]
     public void APaidPurchaseIsKeptAcrossARestart()
     {
-        Fresh();
         Boot();
         BillingService.Paid = true;
         Transaction transaction = null;
@@ -269,7 +231,7 @@ public class DataTests : IDisposable
         StoreManager.PurchaseSucceeded -= succeeded;
         Assert.Equal("UnlockAll", transaction.ProductIdentifier);
 
-        Boot();
+        Start();
         Assert.True(StoreManager.Instance.Catalogue["UnlockAll"].Purchased);
         Assert.False(StoreManager.Instance.Catalogue["NoAds"].Purchased);
     }
@@ -277,7 +239,6 @@ public class DataTests : IDisposable
     [Fact]
     public void AchievementsAndLeaderboardsReportNotSignedIn()
     {
-        Fresh();
         Boot();
         TextWriter console = Console.Out;
         StringWriter log = new StringWriter();

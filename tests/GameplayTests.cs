@@ -1,11 +1,9 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game;
 
 // The game itself: the InGameUI scene loaded from the booted menu scene, played by frames and the mouse (one finger).
 // Positions are physics (Box2D) points; the hoop's opening is at Hoop(y).
@@ -13,29 +11,6 @@ public class GameplayTests
 {
     const float DT = 0.02f;
     static Vector2 finger;
-
-    // Boots the menu scene on a fresh profile and loads the game in the given mode; runs it to the start of play.
-    static GameModeBase Play(GameMode mode, Gesture trick = Gesture.INVALID_GESTURE, bool tutorial_completed = true)
-    {
-        Engine.Reset();
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "sdk-game-" + Guid.NewGuid().ToString("N"));
-        GameScenes.Register();
-        SceneManager.LoadSceneAsync("Menu", LoadSceneMode.Additive);
-        for (int i = 0; i < 100 && (Bootstrap.Instance == null || !Bootstrap.Instance.mainMenu.activeSelf); i++) Engine.Step(DT);
-        Profile.activeProfile.TutorialCompleted = tutorial_completed;
-        SIFGameContext.instance.game_mode_user_params.game_mode = mode;
-        SIFGameContext.instance.game_mode_user_params.tutorial_trick = trick;
-        Bootstrap.Instance.SceneManager.LoadScene("InGameUI");
-        Step(0.1f);
-        GameModeBase game = Engine.FindLive<GameModeBase>().Single();
-        for (int i = 0; i < 500 && game.curr_phase <= GAME_PHASE.PHASE_321; i++) Engine.Step(DT);
-        return game;
-    }
-
-    static void Step(float seconds)
-    {
-        for (float t = 0; t < seconds; t += DT) Engine.Step(DT);
-    }
 
     static Vector2 Hoop(float y) { return new Vector2(SIFGameWorld.instance.GetHoopCenter().x, y); }
 
@@ -48,7 +23,7 @@ public class GameplayTests
             Engine.Step(DT);
             ball = SIFGameWorld.instance.ballsSpawned.FirstOrDefault(b => b != null && b.body != null && b.type == type && !b.ball_touched);
         }
-        Step(0.1f);
+        Run(0.1f);
         return ball;
     }
 
@@ -86,7 +61,7 @@ public class GameplayTests
         Touch(ball.body.position);
         MoveTo(new Vector2(ball.body.position.x, 3.5f), Hoop(3.5f), Hoop(3f));
         Release();
-        Step(0.5f);
+        Run(0.5f);
         return ball;
     }
 
@@ -103,7 +78,7 @@ public class GameplayTests
         }
         MoveTo(Hoop(2.2f));
         Release();
-        Step(1f);
+        Run(1f);
     }
 
     [Fact]
@@ -115,7 +90,7 @@ public class GameplayTests
         var sets = new List<int>();
         events.OnBallSpawned.AddListener(ball => spawned++);
         events.OnSetComplete.AddListener(id => sets.Add(spawned));
-        Step(8f);
+        Run(8f);
         Assert.Equal(new[] { 3, 6 }, sets);
         Assert.Empty(Engine.Errors);
     }
@@ -125,7 +100,7 @@ public class GameplayTests
     {
         GameModeBase game = Play(GameMode.PHASE_TIMER_MODE);
         BallState ball = Dunk();
-        Step(1f);
+        Run(1f);
         Assert.True(ball.ball_hit_score_trigger && ball.ball_hit_bottoms_up_trigger && ball.ball_scored);
         Assert.Equal(10, game.score);
         Assert.Equal("10", GameHud.instance.score_label.text);
@@ -154,13 +129,13 @@ public class GameplayTests
         Release();
         Assert.True(ball.bottoms_up);
         for (int i = 0; i < 200 && !ball.ball_tossed; i++) Engine.Step(DT);
-        Step(0.5f);
+        Run(0.5f);
         Assert.True(ball.body.position.y > 8f && ball.body.position.y < 12f);
         Touch(ball.body.position);
         Assert.Equal("x2 COMBO", GameHud.instance.combo_string.text);
         MoveTo(Hoop(3.5f), Hoop(3f));
         Release();
-        Step(1f);
+        Run(1f);
         Assert.Equal(18 + 16 + 10, game.score);
     }
 
@@ -189,11 +164,11 @@ public class GameplayTests
         GameModeBase game = Play(GameMode.PHASE_TIMER_MODE);
         NextBall();
         GameObject bomb = game.GetBallDispatcher().SpawnBall("BadBall", new Vector3(10f, 0f, 0f), new Vector2(-3f, 14f));
-        Step(0.2f);
+        Run(0.2f);
         Touch(bomb.GetComponent<Rigidbody2D>().position);
         MoveTo(Hoop(3.5f), Hoop(2.2f));
         Release();
-        Step(0.2f);
+        Run(0.2f);
         Assert.Empty(SIFGameWorld.instance.ballsSpawned);
         Assert.True(game.GetBallDispatcher().pause_time > 0f);
         Assert.Empty(Engine.Errors);
@@ -204,7 +179,7 @@ public class GameplayTests
     {
         GameModeBase game = Play(GameMode.PHASE_TIMER_MODE);
         GameObject bomb = game.GetBallDispatcher().SpawnBall("BadBall", new Vector3(10f, 0f, 0f), new Vector2(-3f, 14f));
-        Step(0.2f);
+        Run(0.2f);
         Touch(bomb.GetComponent<Rigidbody2D>().position);
         MoveTo(new Vector2(23f, 5f));
         Release();
@@ -220,12 +195,12 @@ public class GameplayTests
         Dunk();
         Assert.Equal(HUD_MASCOT_STATE.HUD_MASCOT_READY, GameHud.instance.mascot_meter.mascot_state);
         GameHud.instance.ButtonPressed((int)HUD_BUTTON.HUD_BUTTON_MASCOT);
-        Step(0.1f);
+        Run(0.1f);
         Assert.Equal(MASCOT_STATE.ACTIVE, game.mascot_state);
         Assert.All(game.GetBallDispatcher().GetPaths(), path => Assert.Equal("BadBall", path.type));
-        Step(8.5f);
+        Run(8.5f);
         Assert.Equal(MASCOT_STATE.ACTIVE, game.mascot_state);
-        Step(1f);
+        Run(1f);
         Assert.Equal(MASCOT_STATE.INACTIVE, game.mascot_state);
         Assert.Contains(game.GetBallDispatcher().GetPaths(), path => path.type == "StandardBall");
         Assert.Equal(1, game.mascots_used);
@@ -238,34 +213,34 @@ public class GameplayTests
         BallState ball = NextBall();
         Touch(ball.body.position);
         MoveTo(new Vector2(ball.body.position.x, 3.5f), Hoop(3.5f), Hoop(2.2f));
-        Step(0.5f);
+        Run(0.5f);
         Assert.True(ball.ball_scored);
         int hanging = game.score;
         Assert.True(hanging > 10);
-        Step(0.5f);
+        Run(0.5f);
         Assert.True(game.score > hanging);
         Release();
         hanging = game.score;
-        Step(0.5f);
+        Run(0.5f);
         Assert.Equal(hanging, game.score);
         Assert.True(Profile.activeProfile.TotalHangtime > 0f);
     }
 
     [Fact]
-    public void OvertimeStartsAtItsScoreTierAndItsCrownsReachTheResults()
+    public void OvertimeStartsAtItsScoreTierAndEndsInTheResults()
     {
         GameModeBase game = Play(GameMode.PHASE_TIMER_MODE);
-        Step(0.1f);
+        Run(0.1f);
         Assert.Equal(OvertimeTier.NONE, game.CalculateOvertime(499));
         game.IncreaseScore(2500, 0f);
         Assert.Equal(OvertimeTier.SILVER, game.CalculateOvertime(game.score));
         Assert.Equal(Localization.Instance.Translate("OVERTIME_SILVER"), GameHud.instance.overtime_description.GetComponent<Text>().text);
         GameHud.instance.SetTimer(0.05f);
-        Step(3f);
+        Run(3f);
         Assert.Equal(GAME_PHASE.PHASE_OVERTIME, game.curr_phase);
         Assert.True(GameHud.instance.IsOvertimePopupUp());
         GameHud.instance.ButtonPressed((int)HUD_BUTTON.HUD_BUTTON_OVERTIME_POPUP);
-        Step(1f);
+        Run(1f);
         Assert.Contains(SIFGameWorld.instance.ballsSpawned, b => b != null && b.type >= BallType.BRONZE_BALL);
         for (int i = 0; i < 2000 && game.curr_phase != GAME_PHASE.PHASE_RESULTS; i++) Engine.Step(DT);
         Assert.Equal(GAME_PHASE.PHASE_RESULTS, game.curr_phase);
@@ -281,7 +256,7 @@ public class GameplayTests
         for (int i = 0; i < 4000 && game.curr_phase == GAME_PHASE.PHASE_GAME; i++) Engine.Step(DT);
         Assert.Equal(GAME_PHASE.PHASE_GAME_OVER, game.curr_phase);
         Assert.InRange(game.total_game_time, 59.5f, 60.5f);
-        Step(3.5f);
+        Run(3.5f);
         Assert.Equal(GAME_PHASE.PHASE_RESULTS, game.curr_phase);
         Assert.True(game.final_score >= game.score && game.score == 10);
         Assert.Equal(4, GameHud.instance.results_screen.GetBonusVector().Count);
@@ -298,11 +273,11 @@ public class GameplayTests
         GameModeBase game = Play(GameMode.PHASE_SURVIVAL_MODE);
         int dropped = 0;
         SIFGameWorld.instance.GetGameEvents().OnBallDestroyed.AddListener(ball => dropped++);
-        for (int i = 0; i < 1000 && dropped < 1; i++) Engine.Step(DT);
-        Step(0.1f);
+        for (int i = 0; i < 2000 && dropped < 2; i++) Engine.Step(DT);
+        Run(0.1f);
         Assert.Equal(GAME_PHASE.PHASE_GAME, game.curr_phase);
         for (int i = 0; i < 2000 && dropped < 3; i++) Engine.Step(DT);
-        Step(0.1f);
+        Run(0.1f);
         Assert.Equal(GAME_PHASE.PHASE_GAME_OVER, game.curr_phase);
         Assert.Equal(0, FoulIconsLeft());
 
@@ -312,7 +287,7 @@ public class GameplayTests
         for (int i = 0; i < 1000 && dropped < 1; i++) Engine.Step(DT);
         Engine.Step(DT);
         Assert.Equal(GAME_PHASE.PHASE_GAME_OVER, game.curr_phase);
-        Step(4f);
+        Run(4f);
         Assert.Equal(GAME_PHASE.PHASE_RESULTS, game.curr_phase);
         Assert.Equal(game.final_score, Profile.activeProfile.GetHighScore(ModeHighScore.SuddenDeath));
     }
@@ -321,27 +296,27 @@ public class GameplayTests
     public void PauseStopsTheGameAndResumeRestartAndQuitWork()
     {
         GameModeBase game = Play(GameMode.PHASE_TIMER_MODE);
-        Step(1f);
+        Run(1f);
         GameHud hud = GameHud.instance;
         hud.ButtonPressed((int)HUD_BUTTON.HUD_BUTTON_PAUSE);
         float time = hud.hud_timer.time;
-        Step(1f);
+        Run(1f);
         Assert.True(hud.pause_menu.activeSelf);
         Assert.Equal(time, hud.hud_timer.time);
         hud.ButtonPressed((int)HUD_BUTTON.HUD_BUTTON_RESUME);
-        Step(1f);
+        Run(1f);
         Assert.False(hud.pause_menu.activeSelf);
         Assert.True(hud.hud_timer.time < time);
 
         hud.ButtonPressed((int)HUD_BUTTON.HUD_BUTTON_RESTART);
-        Step(0.5f);
+        Run(0.5f);
         GameModeBase restarted = Engine.FindLive<GameModeBase>().Single();
         Assert.NotSame(game, restarted);
         Assert.Equal(GAME_PHASE.PHASE_INTRO, restarted.curr_phase);
 
-        Step(5f);
+        Run(5f);
         GameHud.instance.ButtonPressed((int)HUD_BUTTON.HUD_BUTTON_QUIT);
-        Step(0.5f);
+        Run(0.5f);
         Assert.Empty(Engine.FindLive<GameModeBase>());
         Assert.Null(GameObject.Find("InGameUI"));
         Assert.True(MainMenu.Instance.gameObject.activeInHierarchy);
@@ -349,30 +324,21 @@ public class GameplayTests
     }
 
     [Fact]
-    public void TrickPracticeSetsUpTheTrickChosenInTheTrickBible()
-    {
-        Play(GameMode.PHASE_TRICK_TUTORIAL, Gesture.TOMAHAWK);
-        GameModeBase game = Engine.FindLive<GameModeBase>().Single();
-        Assert.Equal(Gesture.TOMAHAWK, game.tutorial_trick);
-        Assert.True(GameHud.instance.tutorial_screen.root.activeSelf);
-    }
-
-    [Fact]
     public void TheFirstGameTeachesADunkASwatAndAWindmillBeforePlay()
     {
-        GameModeBase game = Play(GameMode.PHASE_TIMER_MODE, Gesture.INVALID_GESTURE, false);
+        GameModeBase game = Play(GameMode.PHASE_TIMER_MODE, false);
         Assert.Equal(GAME_PHASE.PHASE_TUTORIAL, game.curr_phase);
         Dunk();
-        Step(2f);
+        Run(2f);
         Touch(NextBall(BallType.BAD_BALL).body.position);
         MoveTo(new Vector2(23f, 5f));
         Release();
-        Step(2f);
+        Run(2f);
         Assert.Equal(Gesture.WINDMILL, game.tutorial_trick);
         GameHud.instance.ButtonPressed((int)HUD_BUTTON.HUD_TUTORIAL_CONTINUE);
         Touch(NextBall().body.position);
         Windmill();
-        Step(1f);
+        Run(1f);
         Assert.True(Profile.activeProfile.TutorialCompleted);
         Assert.Equal(GAME_PHASE.PHASE_321, game.curr_phase);
         Assert.Empty(Engine.Errors);

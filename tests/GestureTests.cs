@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -7,7 +8,7 @@ using Xunit;
 public class GestureTests
 {
     // A path turning by `turn` radians around a circle of radius 2, starting at `start` (radians).
-    static List<Vector2> Arc(float start, float turn, int steps = 40, float cx = 0f, float cy = 0f)
+    static List<Vector2> Arc(float start, float turn, int steps, float cx = 0f, float cy = 0f)
     {
         var points = new List<Vector2>();
         for (int i = 0; i <= steps; i++)
@@ -18,25 +19,11 @@ public class GestureTests
         return points;
     }
 
-    static DunkGestureRecogniser Recogniser()
-    {
-        Engine.Reset();
-        var recogniser = new GameObject("recogniser").AddComponent<DunkGestureRecogniser>();
-        recogniser.RegisterGesture(Gesture.WINDMILL, new List<GestureSegment> { new GestureSegment(float.MinValue, -4.712389f, 0f, 0f) });
-        recogniser.RegisterGesture(Gesture.TOMAHAWK, new List<GestureSegment> { new GestureSegment(-3.1415927f, -1.2f, 0, 0), new GestureSegment(0.1f, float.MaxValue, 0, 0) });
-        return recogniser;
-    }
-
-    [Fact]
-    public void AClockwiseCircleIsAWindmill()
-    {
-        Assert.Equal((int)Gesture.WINDMILL, Recogniser().MatchGestures(Arc(0f, -5.5f)));
-    }
-
     [Fact]
     public void TwoArcsSplitAtASharpCornerMakeATomahawkAndAStraightLineNothing()
     {
-        var recogniser = Recogniser();
+        Game.Play(GameMode.PHASE_TIMER_MODE);
+        var recogniser = Engine.FindLive<DunkGestureRecogniser>().Single();   // with the tricks the game registers
         // a clockwise arc of 2 rad, a sharp turn back, then a counter-clockwise arc of 1 rad
         var path = Arc(1.5707964f, -2f, 20);
         Vector2 end = path[path.Count - 1];

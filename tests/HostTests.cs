@@ -1,6 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml;
+using MelriLor.Advertising;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class HostTests
@@ -16,8 +21,7 @@ public class HostTests
         int exit;
         try
         {
-            string data = Path.Combine(Path.GetTempPath(), "sdk-host-" + Guid.NewGuid().ToString("N"));
-            exit = Program.Main(new[] { "--data", data, Path.Combine(AppContext.BaseDirectory, "example.txt") });
+            exit = Program.Main(new[] { "--data", Game.Fresh(), Path.Combine(AppContext.BaseDirectory, "example.txt") });
         }
         finally
         {
@@ -29,4 +33,71 @@ public class HostTests
         Assert.Contains("[score_title] Total Score", text);
         Assert.EndsWith("[btn_modeselect_back] BACK", text.TrimEnd());
     }
+}
+
+// The start as the tests share it: the menu scene booted the way the host boots it, the game loaded from there.
+static class Game
+{
+    // A clean machine: a fresh persistent-data folder.
+    internal static string Fresh()
+    {
+        return Application.persistentDataPath = Directory.CreateTempSubdirectory("sdk-").FullName;
+    }
+
+    // A fresh start on a clean machine.
+    internal static MainMenu Boot(bool online = false)
+    {
+        Fresh();
+        return Start(online);
+    }
+
+    // Starts the game on the current data folder and runs it to the main menu. A start is a new process: the packs
+    // of the last start are unloaded through Dlc, and a rewarded video's static listeners (earlier menus') dropped.
+    internal static MainMenu Start(bool online = false)
+    {
+        Engine.Reset();
+        XmlDocument doc = new XmlDocument();
+        foreach (string id in Dlc.GetBundleIDs())
+        {
+            doc.LoadXml("<Pack Id=\"" + id + "\"/>");
+            Dlc.UnloadPack(new DlcPack(doc.DocumentElement));
+        }
+        typeof(Advertising).GetField("RewardedVideoRewarded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        Application.internetReachability = online ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
+        GameScenes.Register();
+        SceneManager.LoadSceneAsync("Menu", LoadSceneMode.Additive);
+        Run(0.5f);
+        Assert.True(MainMenu.Instance.playButton.targetObject.activeSelf);
+        Assert.Empty(Engine.Errors);
+        return MainMenu.Instance;
+    }
+
+    // Boots a fresh game and loads InGameUI in the given mode through Bootstrap's SceneManager; runs it to the start of play.
+    internal static GameModeBase Play(GameMode mode, bool tutorial_completed = true)
+    {
+        Boot();
+        Profile.activeProfile.TutorialCompleted = tutorial_completed;
+        SIFGameContext.instance.game_mode_user_params.game_mode = mode;
+        Bootstrap.Instance.SceneManager.LoadScene("InGameUI");
+        Run(0.1f);
+        GameModeBase game = Engine.FindLive<GameModeBase>().Single();
+        Until(() => game.curr_phase > GAME_PHASE.PHASE_321, 10);
+        return game;
+    }
+
+    internal static void Run(float seconds)
+    {
+        for (float t = 0; t < seconds; t += 0.02f) Engine.Step(0.02f);
+    }
+
+    internal static void Until(Func<bool> done, float seconds)
+    {
+        for (float t = 0; !done(); t += 0.02f)
+        {
+            Assert.True(t < seconds);
+            Engine.Step(0.02f);
+        }
+    }
+
+    internal static string Tr(string key) => Localization.Instance.Translate(key);
 }

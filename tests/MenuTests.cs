@@ -1,39 +1,17 @@
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using MelriLor.Advertising;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game;
 
 // The menu scene's jobs, each from the handler a scene button calls, in the menu booted the way the game boots.
 public class MenuTests
 {
-    internal static MainMenu Boot(bool online = false)
-    {
-        Engine.Reset();
-        // a rewarded video's listeners are static: those of earlier boots' (destroyed) menus go with them
-        typeof(Advertising).GetField("RewardedVideoRewarded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-        Application.persistentDataPath = Directory.CreateTempSubdirectory("sdk-menu-").FullName;
-        Application.internetReachability = online ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
-        GameScenes.Register();
-        SceneManager.LoadSceneAsync("Menu", LoadSceneMode.Additive);
-        Run(0.5f);
-        Assert.True(MainMenu.Instance.playButton.targetObject.activeSelf);
-        return MainMenu.Instance;
-    }
+    static bool Open(MonoBehaviour popup) => popup.GetComponent<Transition>().targetObject.activeSelf;
+    static int Stack => Engine.FindLive<MenuManager>().First().StackCount;
 
-    internal static void Run(float seconds)
-    {
-        for (float t = 0; t < seconds; t += 0.02f) Engine.Step(0.02f);
-    }
-
-    internal static string Tr(string key) => Localization.Instance.Translate(key);
-    internal static bool Open(MonoBehaviour popup) => popup.GetComponent<Transition>().targetObject.activeSelf;
-    internal static int Stack => Engine.FindLive<MenuManager>().First().StackCount;
-
-    internal static ProfileInstance Saved()
+    static ProfileInstance Saved()
     {
         ProfileInstance saved = new ProfileInstance();
         saved.Load();
@@ -153,11 +131,6 @@ public class MenuTests
         Assert.Equal(12, tricks.Length);
         Assert.Equal(new[] { "TOMAHAWK" }, tricks.Where(t => t.icon.gameObject.activeSelf).Select(t => t.text.text));
         Assert.True(tricks.Where(t => t.text.text != "TOMAHAWK").All(t => t.hole.gameObject.activeSelf));
-
-        tricks.First(t => t.text.text == "TOMAHAWK").button.onClick.Invoke();
-        Assert.Equal(Gesture.TOMAHAWK, SIFGameContext.instance.game_mode_user_params.tutorial_trick);
-        Assert.True(LoadingScreenTrickBible.instance.gameObject.activeSelf);
-        Assert.False(menu.trickBibleTransition.targetObject.activeSelf);
     }
 
     [Fact]

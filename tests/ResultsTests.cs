@@ -3,19 +3,11 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game;
 
 // The results and trick-tutorial screens of the InGameUI scene, after a Time Attack game started from the menu.
 public class ResultsTests
 {
-    static void Until(Func<bool> done, float seconds)
-    {
-        for (float t = 0; !done(); t += 0.02f)
-        {
-            Assert.True(t < seconds);
-            Engine.Step(0.02f);
-        }
-    }
-
     static void Press(HUD_BUTTON button) => GameHud.instance.ButtonPressed((int)button);
     static string Comment(ResultsScreen rs) => rs.speech_bubble.GetComponentInChildren<Text>().text;
     static bool Shown(GameObject parent, int child) => parent.transform.GetChild(child).gameObject.activeSelf;
@@ -24,7 +16,7 @@ public class ResultsTests
     // up to the results.
     static ResultsScreen Results(int score, int ranks = 0)
     {
-        MainMenu menu = MenuTests.Boot();
+        MainMenu menu = Boot();
         Profile.activeProfile.TutorialCompleted = true;
         for (int rank = 0; rank < ranks; rank++)
             Profile.activeProfile.IncreaseXp(20500);
@@ -46,12 +38,12 @@ public class ResultsTests
     {
         ResultsScreen rs = Results(400, 1);
         Assert.Equal("400", rs.score_total.text);
-        Assert.Equal(MenuTests.Tr("RESULTS_HOWYOUDID"), Comment(rs));
+        Assert.Equal(Tr("RESULTS_HOWYOUDID"), Comment(rs));
         Until(() => rs.results_bonuses.activeSelf, 3);
         Assert.Equal("Rank Bonus", rs.rank_bonus_label.text);
         Until(() => rs.results_crowns.activeSelf, 4);
         Assert.True(Shown(rs.king_image, (int)KING_STATE.KING_STATE_OKAY));
-        Assert.Contains(Comment(rs), new[] { 1, 2, 3 }.Select(i => MenuTests.Tr("RESULT_OK_501-750_COMMENT" + i)));
+        Assert.Contains(Comment(rs), new[] { 1, 2, 3 }.Select(i => Tr("RESULT_OK_501-750_COMMENT" + i)));
         int earned = int.Parse(rs.crowns_value.text);
 
         Until(() => rs.rankings_continue.activeSelf, 10);
@@ -81,11 +73,11 @@ public class ResultsTests
         Until(() => rs.results_bonuses.activeSelf, 3);
         for (int i = 0; i < 3; i++)
         {
-            MenuTests.Run(0.4f);
+            Run(0.4f);
             Press(HUD_BUTTON.HUD_RESULTS_TAP);
         }
         Assert.True(rs.rankings_continue.activeSelf);
-        Assert.Equal(MenuTests.Tr("RESULTS_NEW_TRICK"), Comment(rs));
+        Assert.Equal(Tr("RESULTS_NEW_TRICK"), Comment(rs));
         Assert.Equal(50 + int.Parse(rs.crowns_value.text) + 20, Profile.activeProfile.CrownsCurrency);
 
         Press(HUD_BUTTON.HUD_RESULTS_CONTINUE);
@@ -105,7 +97,7 @@ public class ResultsTests
         Assert.True(rs.replay_btn.activeSelf);
 
         Press(HUD_BUTTON.HUD_BUTTON_QUIT);
-        MenuTests.Run(0.2f);
+        Run(0.2f);
         Assert.Null(GameObject.Find("InGameUI"));
         Assert.True(MainMenu.Instance.timeAttackTransition.targetObject.activeSelf);
         Assert.Empty(Engine.Errors);
@@ -116,7 +108,7 @@ public class ResultsTests
     {
         ResultsScreen rs = Results(0);
         Until(() => rs.rankings_continue.activeSelf, 20);
-        Assert.Contains(Comment(rs), new[] { 1, 2, 3, 4, 5 }.Select(i => MenuTests.Tr("RESULTS_NORANKUP" + i)));
+        Assert.Contains(Comment(rs), new[] { 1, 2, 3, 4, 5 }.Select(i => Tr("RESULTS_NORANKUP" + i)));
         Press(HUD_BUTTON.HUD_RESULTS_CONTINUE);
         Assert.True(rs.buttons.activeSelf);
         Func<Text> hint = () => rs.hints.GetComponentsInChildren<Text>().Single();
@@ -130,7 +122,7 @@ public class ResultsTests
         GameModeBase game = Engine.FindLive<GameModeBase>().Single();
         Press(HUD_BUTTON.HUD_RESULTS_REPLAY);
         Assert.Equal("TXT_LOADING", rs.tap_to_continue.text);
-        MenuTests.Run(0.2f);
+        Run(0.2f);
         GameModeBase replay = Engine.FindLive<GameModeBase>().Single();
         Assert.NotEqual(game, replay);
         Assert.Equal(GameMode.PHASE_TIMER_MODE, replay.GetMode());
@@ -140,7 +132,7 @@ public class ResultsTests
     [Fact]
     public void APractisedTrickShowsItsTipThenTheTrickCompleteOverlayWithReplayAndQuit()
     {
-        MainMenu menu = MenuTests.Boot();
+        MainMenu menu = Boot();
         Profile.activeProfile.SetTutorialUnlocked(Gesture.TOMAHAWK, true);
         menu.OnSelect();
         menu.OnModeSelected((int)GameMode.PHASE_TRICK_TUTORIAL);
@@ -165,7 +157,7 @@ public class ResultsTests
             }
         }
         Press(HUD_BUTTON.HUD_TUTORIAL_MAIN_MENU);
-        MenuTests.Run(0.2f);
+        Run(0.2f);
         Assert.Equal(MainMenu.State.TrickBible, menu.state);
         Assert.True(menu.trickBibleTransition.targetObject.activeSelf);
         Assert.Empty(Engine.Errors);
