@@ -135,6 +135,7 @@ public class GameplayTests
         Assert.Equal("x2 COMBO", GameHud.instance.combo_string.text);
         MoveTo(Hoop(3.5f), Hoop(3f));
         Release();
+        Until(() => Engine.FindLive<Text>().Any(text => text.name == "label" && text.text == "2X COMBO"), 1f);
         Run(1f);
         Assert.Equal(18 + 16 + 10, game.score);
     }

@@ -3761,7 +3761,7 @@ public class GameModeBase : MonoBehaviour {
 
         GameObject popup;
 
-        if (dunk_popup == POINTS_POPUP.POINTS_POPUP_COMBO) {
+        if (dunk_popup == POINTS_POPUP.POINTS_POPUP_COMBO || dunk_popup == POINTS_POPUP.POINTS_POPUP_COMBO_LARGE) {
             world_target = new Vector3(0f,120f,0f);
             popup = RaiseComboPopup(dunk_message, total_score, hoop_center, 1f, world_target);
         } else if (dunk_popup == POINTS_POPUP.POINTS_POPUP_STANDARD) {
