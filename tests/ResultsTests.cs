@@ -13,23 +13,24 @@ public class ResultsTests
     static bool Shown(GameObject parent, int child) => parent.transform.GetChild(child).gameObject.activeSelf;
 
     // Plays a Time Attack game from the menu (the player ranks up first) until its time is up with the given score,
-    // up to the results.
-    static ResultsScreen Results(int score, int ranks = 0)
+    // up to the results; a Sudden Death game ends at its first dropped ball.
+    static ResultsScreen Results(int score, int ranks = 0, GameMode mode = GameMode.PHASE_TIMER_MODE)
     {
         MainMenu menu = Boot();
         Profile.activeProfile.TutorialCompleted = true;
+        Profile.activeProfile.SuddenDeathUnlocked = mode == GameMode.PHASE_SUDDEN_DEATH_MODE;
         for (int rank = 0; rank < ranks; rank++)
             Profile.activeProfile.IncreaseXp(20500);
         menu.OnSelect();
-        menu.OnModeSelected((int)GameMode.PHASE_TIMER_MODE);
+        menu.OnModeSelected((int)mode);
         menu.OnPlay();
         GameModeBase game = null;
         Until(() => (game = Engine.FindLive<GameModeBase>().FirstOrDefault()) != null && game.curr_phase == GAME_PHASE.PHASE_GAME, 10);
         Engine.Step(0.02f);
         game.score = score;
-        GameHud.instance.SetTimer(0.02f);
+        if (mode == GameMode.PHASE_TIMER_MODE) GameHud.instance.SetTimer(0.02f);
         ResultsScreen rs = GameHud.instance.results_screen;
-        Until(() => rs.results_root.activeSelf, 5);
+        Until(() => rs.results_root.activeSelf, 15);
         return rs;
     }
 
@@ -51,6 +52,16 @@ public class ResultsTests
         Assert.Equal(50 + earned + 30, Profile.activeProfile.CrownsCurrency);
         Assert.Equal("" + Profile.activeProfile.CrownsCurrency, rs.crowns_total.text);
         Assert.Empty(Engine.Errors);
+    }
+
+    // Sudden Death scores are scaled for the comments as for the king: 12 points is "OK".
+    [Fact]
+    public void SuddenDeathCommentsAgreeWithTheKing()
+    {
+        ResultsScreen rs = Results(12, 0, GameMode.PHASE_SUDDEN_DEATH_MODE);
+        Until(() => rs.results_crowns.activeSelf, 8);
+        Assert.True(Shown(rs.king_image, (int)KING_STATE.KING_STATE_OKAY));
+        Assert.Contains(Comment(rs), new[] { 1, 2, 3 }.Select(i => Tr("RESULT_OK_501-750_COMMENT" + i)));
     }
 
     [Fact]

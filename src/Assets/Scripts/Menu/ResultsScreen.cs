@@ -201,6 +201,10 @@ public class ResultsScreen : MonoBehaviour {
 		int comment_number = 3;
 		int comment_id = Random.Range(0, comment_number)+1;
 
+		if (mode.GetMode() == GameMode.PHASE_SUDDEN_DEATH_MODE) {
+			score *= SUDDEN_DEATH_COMMENT_SCALAR;
+		}
+
 		for (int i = 0; i < 7; i++) {
 			if (score < COMMENT_VALUE_MAP[i]) 
 			{
