@@ -15,10 +15,13 @@ public static class Program
     public static int Main(string[] args)
     {
         TextReader input = Console.In;
+        // The game's server is a folder on this machine, so the network is reachable unless --offline says not.
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--data") Application.persistentDataPath = args[++i];
             else if (args[i] == "--server") Global.serverFolder = args[++i];
+            else if (args[i] == "--offline") Application.internetReachability = NetworkReachability.NotReachable;
             else input = new StreamReader(args[i]);
         }
         GameScenes.Register();
@@ -64,13 +67,29 @@ public static class Program
                 break;
             case "release": Input.SetMouseButton(0, false); Wait(Step); break;
             case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1])); Wait(Step); break;
-            case "press": Press(words); Wait(Step); break;
+            case "press": Report(() => Press(words)); Wait(Step); break;
+            case "click": Report(() => Click(words[1])); Wait(Step); break;
             case "screen":
                 foreach (Text text in Engine.FindLive<Text>())
                     if (!string.IsNullOrEmpty(text.text)) Console.WriteLine("  [" + text.gameObject.name + "] " + text.text);
                 break;
             default: Console.WriteLine("unknown command: " + words[0]); break;
         }
+    }
+
+    // An exception from a pressed handler is recorded like the game's other errors, and the host goes on.
+    static void Report(Action action)
+    {
+        try { action(); }
+        catch (Exception e) { Engine.Fail(e is TargetInvocationException ? e.InnerException : e); }
+    }
+
+    // Taps the active Button on the object of that name: invokes its onClick, listeners added at run time included.
+    static void Click(string name)
+    {
+        Button button = Engine.FindLive<Button>().FirstOrDefault(b => b.gameObject.name == name);
+        if (button == null) Console.WriteLine("no live button " + name);
+        else button.onClick.Invoke();
     }
 
     // Calls a handler on the live component of that type, as a scene button would.

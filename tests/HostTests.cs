@@ -10,28 +10,46 @@ using Xunit;
 
 public class HostTests
 {
-    // The README's example: the host boots the menu scene, plays a Time Attack game to its results and goes back.
-    [Fact]
-    public void TheExampleInputPlaysAGameToItsResultsAndBackToTheMenu()
+    // Runs the host's start with these arguments; gives its exit code and what it printed.
+    static (int, string) Host(params string[] args)
     {
         Engine.Reset();
         TextWriter console = Console.Out;
         var output = new StringWriter();
         Console.SetOut(output);
-        int exit;
         try
         {
-            exit = Program.Main(new[] { "--data", Game.Fresh(), Path.Combine(AppContext.BaseDirectory, "example.txt") });
+            return (Program.Main(args), output.ToString());
         }
         finally
         {
             Console.SetOut(console);
         }
-        string text = output.ToString();
+    }
+
+    // The README's example: the host boots the menu scene, plays a Time Attack game to its results and goes back.
+    [Fact]
+    public void TheExampleInputPlaysAGameToItsResultsAndBackToTheMenu()
+    {
+        (int exit, string text) = Host("--data", Game.Fresh(), Path.Combine(AppContext.BaseDirectory, "example.txt"));
         Assert.Equal(0, exit);
         Assert.Contains("[tap_to_continue] TAP TO CONTINUE", text);
         Assert.Contains("[score_title] Total Score", text);
         Assert.EndsWith("[btn_modeselect_back] BACK", text.TrimEnd());
+    }
+
+    // Offline, a handler that throws is reported and the host goes on; a click on the quit confirmation ends it.
+    [Fact]
+    public void OfflineAThrowingHandlerIsReportedAndTheClickedQuitConfirmationEndsTheHost()
+    {
+        string input = Path.Combine(Game.Fresh(), "input.txt");
+        File.WriteAllLines(input, new[] { "press MainMenu.OnSelect 99 env", "press MainMenu.OnMoreGames", "screen",
+            "press InformationPopupMenuUI.ClosePressed", "key Escape", "click btn_confirm", "screen" });
+        (int exit, string text) = Host("--offline", "--data", Path.GetDirectoryName(input), input);
+        Assert.Equal(1, exit);
+        Assert.IsType<NullReferenceException>(Assert.Single(Engine.Errors));
+        Assert.Contains("Not available offline", text);
+        Assert.EndsWith("> click btn_confirm", text.TrimEnd());
     }
 }
 

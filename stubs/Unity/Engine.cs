@@ -107,7 +107,8 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Fail(e.InnerException); }
         }
 
-        static void Fail(Exception e)
+        // Records an error (Unity logs it and goes on).
+        public static void Fail(Exception e)
         {
             if (Errors.Count < 100) Errors.Add(e);
             Debug.LogError(e);
