@@ -141,7 +141,7 @@ public class MenuTests
         Assert.Equal(new[] { "alley", "beach", "rooftop" }, menu.environmentItems.Select(i => i.Id));
         Assert.Equal(new[] { "standard", "fire", "gold" }, menu.ballItems.Select(i => i.Id));
         Assert.Equal(new[] { "robot", "turtle", "octopus", "tornado", "hippo", "eagle", "chameleon" }, menu.mascotItems.Select(i => i.Id));
-        Assert.Equal(new[] { "noads", "unlockall" }, menu.extrasItems.Select(i => i.Id));
+        Assert.Equal(new[] { "noads", "unlockall", "facebook" }, menu.extrasItems.Select(i => i.Id));
         Assert.True(menu.mascotMovable.activeSelf);
         Assert.Equal(Tr("STORE_CATEGORY_DESCRIPTION0"), menu.storeHeadingText.text);
         Assert.Equal(Tr("CARDSTATE_SELECTED"), Card(menu.mascotItems, "robot").buttonText.text);
@@ -227,19 +227,29 @@ public class MenuTests
         StoreNeedCrownsMenuUI.instance.BuyCrownsPressed();
         Assert.True(Open(StoreBuyCrownsMenuUI.instance));
         StoreCrownsPurchaseItemUI[] packs = StoreBuyCrownsMenuUI.instance.itemContainer.GetComponentsInChildren<StoreCrownsPurchaseItemUI>();
-        Assert.Equal(3, packs.Length);
+        Assert.Equal(new[] { "$0.99", "$1.99", "$4.99" }, packs.Select(p => p.realPrice.text));
+        Assert.Equal(new[] { false, false, true }, packs.Select(p => p.bestDeal.activeSelf));
         packs[0].ButtonPressed();
         Assert.Equal(Tr("PURCHASE_FAILED"), InformationPopupMenuUI.instance.description.text);
         Assert.Equal(50, Profile.activeProfile.CrownsCurrency);
     }
 
     [Fact]
-    public void BuyingAnExtraFailsUnpaidAndARestoreFindsNothing()
+    public void AnExtraShowsItsPriceABuyFailsUnpaidALinkOpensAndARestoreFindsNothing()
     {
         MainMenu menu = Store(online: true);
         menu.OnExtras();
+        Assert.Equal("$1.99", Card(menu.extrasItems, "noads").buttonText.text);
+        Assert.Equal(Tr("CARD_STATE_LINK"), Card(menu.extrasItems, "facebook").buttonText.text);
+        System.IO.TextWriter console = System.Console.Out;
+        var output = new System.IO.StringWriter();
+        System.Console.SetOut(output);
+        Card(menu.extrasItems, "facebook").OnSelected();
+        System.Console.SetOut(console);
+        Assert.Contains("OpenURL: https://www.facebook.com/SlamDunkKing", output.ToString());
+
         Card(menu.extrasItems, "noads").OnSelected();
-        Assert.True(StoreBuyMenuUI.instance.realBuyText.gameObject.activeSelf);
+        Assert.Equal("$1.99", StoreBuyMenuUI.instance.realBuyText.text);
         StoreBuyMenuUI.instance.BuyPressed();
         Assert.Equal(Tr("PURCHASE_FAILED"), InformationPopupMenuUI.instance.description.text);
         Assert.False(Profile.activeProfile.AdsDisabled);

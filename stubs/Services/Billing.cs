@@ -1,8 +1,12 @@
 // Stands in for the platform billing service (Google Play In-app Billing) under MelriLor's StoreManager.
 // It answers unpaid: a purchase fails and a restore finds nothing. Only a test may set Paid.
+// It reports the prices of the SKUs from its price list, Services/billing_prices.csv beside the program.
 namespace MelriLor.Store
 {
     using System;
+    using System.Globalization;
+    using System.IO;
+    using System.Linq;
 
     public static class BillingService
     {
@@ -11,6 +15,15 @@ namespace MelriLor.Store
         public static bool Connect()
         {
             return true;
+        }
+
+        // The price of a SKU (price, localised price text, currency code); null for a SKU the store doesn't sell.
+        public static (decimal price, string localisedPrice, string currencyCode)? GetPrice(string sku)
+        {
+            string[] row = File.ReadLines(Path.Combine(AppContext.BaseDirectory, "Services", "billing_prices.csv"))
+                .Skip(1).Select(line => line.Split(',')).FirstOrDefault(fields => fields[0] == sku);
+            if (row == null) return null;
+            return (decimal.Parse(row[1], CultureInfo.InvariantCulture), row[2], row[3]);
         }
 
         public static void Purchase(string sku, Action<string, string> succeeded, Action<string> failed)

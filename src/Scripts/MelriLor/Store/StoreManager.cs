@@ -35,6 +35,18 @@ namespace MelriLor.Store
             }
 
             StoreReady = BillingService.Connect();
+            if (!StoreReady) return;
+
+            // Prices are the store's to report, for each SKU of each product
+            foreach (StoreProduct product in Catalogue.Products)
+            {
+                foreach (Purchasing purchasing in product.ProductPurchasing)
+                {
+                    var reported = BillingService.GetPrice(purchasing[StoreType.GooglePlay]);
+                    if (reported != null)
+                        purchasing.Pricing = new Pricing { Price = reported.Value.price, LocalisedPrice = reported.Value.localisedPrice, CurrencyCode = reported.Value.currencyCode };
+                }
+            }
         }
 
         public void PurchaseProduct(StoreProduct product)
