@@ -13,9 +13,7 @@ public enum Rank
     SKYWALKER,
     HOTSHOT,
     SUPERSTAR,
-    MVP,
     LEGEND,
-    HALL_OF_FAME,
     KING,
     NUM_RANKS,
 

@@ -322,6 +322,8 @@ public class GameplayTests
         Assert.Null(GameObject.Find("InGameUI"));
         Assert.True(MainMenu.Instance.gameObject.activeInHierarchy);
         Assert.Empty(Engine.Errors);
+        // the games are gone, and their rank-up listeners with them
+        Assert.DoesNotContain("ProgressionType=Rank", Log(() => Profile.activeProfile.IncreaseXp(20500)));
     }
 
     [Fact]

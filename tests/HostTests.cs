@@ -14,17 +14,9 @@ public class HostTests
     static (int, string) Host(params string[] args)
     {
         Engine.Reset();
-        TextWriter console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
-        try
-        {
-            return (Program.Main(args), output.ToString());
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
+        int exit = 0;
+        string text = Game.Log(() => exit = Program.Main(args));
+        return (exit, text);
     }
 
     // The README's example: the host boots the menu scene, plays a Time Attack game to its results and goes back.
@@ -115,6 +107,23 @@ static class Game
             Assert.True(t < seconds);
             Engine.Step(0.02f);
         }
+    }
+
+    // What the action writes to the log (Debug.Log goes to standard output).
+    internal static string Log(Action action)
+    {
+        TextWriter console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return output.ToString();
     }
 
     internal static string Tr(string key) => Localization.Instance.Translate(key);

@@ -123,14 +123,15 @@ public class MenuTests
     public void TrickPracticeOpensTheTrickBibleWithTheUnlockedTricks()
     {
         MainMenu menu = Boot();
-        Profile.activeProfile.SetTutorialUnlocked(Gesture.TOMAHAWK, true);
+        Profile.activeProfile.SetTutorialUnlocked(Gesture.AIR_GORDON, true);
         menu.OnSelect();
         menu.OnModeSelected((int)GameMode.PHASE_TRICK_TUTORIAL);
         Assert.Equal(MainMenu.State.TrickBible, menu.state);
         TrickBibleTrickUI[] tricks = menu.trickBibleTransition.GetComponentsInChildren<TrickBibleTrickUI>();
         Assert.Equal(12, tricks.Length);
-        Assert.Equal(new[] { "TOMAHAWK" }, tricks.Where(t => t.icon.gameObject.activeSelf).Select(t => t.text.text));
-        Assert.True(tricks.Where(t => t.text.text != "TOMAHAWK").All(t => t.hole.gameObject.activeSelf));
+        // named as the game's trick popups name them
+        Assert.Equal(new[] { Tr("TRICK_HEIRJORDAN") }, tricks.Where(t => t.icon.gameObject.activeSelf).Select(t => t.text.text));
+        Assert.True(tricks.Where(t => t.text.text != Tr("TRICK_HEIRJORDAN")).All(t => t.hole.gameObject.activeSelf));
     }
 
     [Fact]
@@ -241,12 +242,7 @@ public class MenuTests
         menu.OnExtras();
         Assert.Equal("$1.99", Card(menu.extrasItems, "noads").buttonText.text);
         Assert.Equal(Tr("CARD_STATE_LINK"), Card(menu.extrasItems, "facebook").buttonText.text);
-        System.IO.TextWriter console = System.Console.Out;
-        var output = new System.IO.StringWriter();
-        System.Console.SetOut(output);
-        Card(menu.extrasItems, "facebook").OnSelected();
-        System.Console.SetOut(console);
-        Assert.Contains("OpenURL: https://www.facebook.com/SlamDunkKing", output.ToString());
+        Assert.Contains("OpenURL: https://www.facebook.com/SlamDunkKing", Log(Card(menu.extrasItems, "facebook").OnSelected));
 
         Card(menu.extrasItems, "noads").OnSelected();
         Assert.Equal("$1.99", StoreBuyMenuUI.instance.realBuyText.text);

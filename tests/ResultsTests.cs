@@ -64,6 +64,17 @@ public class ResultsTests
         Assert.Contains(Comment(rs), new[] { 1, 2, 3 }.Select(i => Tr("RESULT_OK_501-750_COMMENT" + i)));
     }
 
+    // The rank bonus grows with the rank up to 3 at King, the top of the ladder: a bonus of 100 shows 300.
+    [Fact]
+    public void AKingsRankBonusIsThree()
+    {
+        ResultsScreen rs = Results(400, (int)Rank.KING);
+        Assert.Equal(Rank.KING, Profile.activeProfile.GetRank());
+        Until(() => rs.results_crowns.activeSelf, 8);
+        Text[] bonus = rs.results_bonuses.GetComponentsInChildren<Text>().SkipWhile(t => t.text != "Multiple of 10").Take(2).ToArray();
+        Assert.Equal("300", bonus[1].text);
+    }
+
     [Fact]
     public void BecomingKingShowsTheVictoryPopupBeforeTheHints()
     {

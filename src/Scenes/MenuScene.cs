@@ -227,10 +227,13 @@ public static class MenuScene
         ui.button = MenuViews.Label(trick.transform, "btn_play", "PLAY").gameObject.AddComponent<Button>();
         bible.trickPrefab = trick;
         bible.tricks = new TrickBibleInfo[(int)Gesture.NUM_GESTURES];
+        // each row is named with the key of the game's trick popup (GameModeBase.InitGestures), in Gesture order
+        string[] names = { "TRICK_WINDMILL", "TRICK_HONEYPOT", "TRICK_REBOUND", "TRICK_CORKSCREW", "TRICK_HEIRJORDAN", "TRICK_ALLEYOOP",
+            "TRICK_SUPERMAN", "TRICK_TOMAHAWK", "TRICK_BOTTOMSUP", "TRICK_ROCKTHECRADLE", "TRICK_DOUBLECLUTCH", "TRICK_SWITCHUP" };
         for (Gesture g = Gesture.WINDMILL; g < Gesture.NUM_GESTURES; g++)
         {
             TrickBibleInfo info = new TrickBibleInfo();
-            info.translation = g.ToString().Replace('_', ' ');
+            info.translation = names[(int)g];
             info.gesture = g;
             info.sprite = new Sprite();
             bible.tricks[(int)g] = info;

@@ -14,6 +14,7 @@ namespace UnityEngine.Events
         readonly List<Delegate> calls = new List<Delegate>();
         public void RemoveAllListeners() => calls.Clear();
         internal void Add(Delegate d) => calls.Add(d);
+        internal void Remove(Delegate d) => calls.Remove(d);
         // A copy, so a listener may add or remove listeners while the event runs.
         internal Delegate[] Snapshot() => calls.ToArray();
     }
@@ -29,6 +30,7 @@ namespace UnityEngine.Events
     public abstract class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
+        public void RemoveListener(UnityAction<T0> call) => Remove(call);
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> c in Snapshot()) c(arg0); }
     }
 

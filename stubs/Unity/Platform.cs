@@ -2,6 +2,7 @@
 // Debug, Screen, Handheld and Social.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 namespace UnityEngine
@@ -61,10 +62,17 @@ namespace UnityEngine
         public static string streamingAssetsPath { get; set; } = Under("StreamingAssets");
         public static string dataPath { get; set; } = Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory);
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.NotReachable;
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+        // The machine's language, from its UI culture's language ("French" for fr-FR), as Unity reports the device's.
+        public static SystemLanguage systemLanguage { get; set; } = Language(CultureInfo.CurrentUICulture);
         public static string version { get; set; } = "1.0";
         // Set by Quit(); the host ends the program when it sees it.
         public static bool quitRequested { get; set; }
+
+        static SystemLanguage Language(CultureInfo culture)
+        {
+            string name = (culture.IsNeutralCulture ? culture : culture.Parent).EnglishName;
+            return Enum.TryParse(name.Replace(" ", "").Replace("(", "").Replace(")", ""), out SystemLanguage language) ? language : SystemLanguage.Unknown;
+        }
 
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
         public static void Quit() => quitRequested = true;

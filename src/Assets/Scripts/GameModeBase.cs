@@ -325,6 +325,7 @@ public class GameModeBase : MonoBehaviour {
     private void OnDestroy()
     {
         MelriLor.Core.Application.ApplicationPaused -= OnApplicationPaused;
+        Profile.activeProfile.OnRankIncreased.RemoveListener(OnRankIncreased);
     }
 
     void OnApplicationPaused(bool appPaused)
