@@ -245,6 +245,7 @@ public class MenuTests
         Assert.Contains("OpenURL: https://www.facebook.com/SlamDunkKing", Log(Card(menu.extrasItems, "facebook").OnSelected));
 
         Card(menu.extrasItems, "noads").OnSelected();
+        Assert.True(StoreBuyMenuUI.instance.realBuyText.gameObject.activeSelf);
         Assert.Equal("$1.99", StoreBuyMenuUI.instance.realBuyText.text);
         StoreBuyMenuUI.instance.BuyPressed();
         Assert.Equal(Tr("PURCHASE_FAILED"), InformationPopupMenuUI.instance.description.text);

@@ -4,6 +4,7 @@
 namespace MelriLor.Store
 {
     using System;
+    using System.Collections.Generic;
     using System.Globalization;
     using System.IO;
     using System.Linq;
@@ -17,12 +18,15 @@ namespace MelriLor.Store
             return true;
         }
 
-        // The price of a SKU (price, localised price text, currency code); null for a SKU the store doesn't sell.
+        // The price list, a row a SKU: sku, price, localised price text, currency code.
+        private static readonly Dictionary<string, string[]> Prices = File.ReadLines(Path.Combine(AppContext.BaseDirectory, "Services", "billing_prices.csv"))
+            .Skip(1).Select(line => line.Split(',')).ToDictionary(fields => fields[0]);
+
+        // The price of a SKU; null for a SKU the store doesn't sell.
         public static (decimal price, string localisedPrice, string currencyCode)? GetPrice(string sku)
         {
-            string[] row = File.ReadLines(Path.Combine(AppContext.BaseDirectory, "Services", "billing_prices.csv"))
-                .Skip(1).Select(line => line.Split(',')).FirstOrDefault(fields => fields[0] == sku);
-            if (row == null) return null;
+            string[] row;
+            if (!Prices.TryGetValue(sku, out row)) return null;
             return (decimal.Parse(row[1], CultureInfo.InvariantCulture), row[2], row[3]);
         }
 
