@@ -242,9 +242,11 @@ public class GameplayTests
         Assert.True(GameHud.instance.IsOvertimePopupUp());
         GameHud.instance.ButtonPressed((int)HUD_BUTTON.HUD_BUTTON_OVERTIME_POPUP);
         Run(1f);
+        Assert.True(SIFGameWorld.instance.overtime_background.activeSelf);
         Assert.Contains(SIFGameWorld.instance.ballsSpawned, b => b != null && b.type >= BallType.BRONZE_BALL);
         for (int i = 0; i < 2000 && game.curr_phase != GAME_PHASE.PHASE_RESULTS; i++) Engine.Step(DT);
         Assert.Equal(GAME_PHASE.PHASE_RESULTS, game.curr_phase);
+        Assert.False(SIFGameWorld.instance.overtime_background.activeSelf);
     }
 
     [Fact]
@@ -324,6 +326,29 @@ public class GameplayTests
         Assert.Empty(Engine.Errors);
         // the games are gone, and their rank-up listeners with them
         Assert.DoesNotContain("ProgressionType=Rank", Log(() => Profile.activeProfile.IncreaseXp(20500)));
+    }
+
+    // A ball's effects: an attachment set beforehand follows its body, a particle trail at rate zero emits nothing
+    // (and does not stall the frame), and a force pushes by the physics step whatever the frame rate.
+    [Fact]
+    public void BallEffectsHoldWithTheirSettingsAndAnyFrameRate()
+    {
+        Play(GameMode.PHASE_TIMER_MODE);
+        GameObject ball = new GameObject("ball");
+        ball.SetActive(false);
+        Rigidbody2D body = ball.AddComponent<Rigidbody2D>();
+        body.gravityScale = 0f;
+        GameObject art = new GameObject("art");
+        art.AddComponent<MeshRenderer>();
+        art.AddComponent<GlobalParticleTrail>().rate = 0f;
+        ball.AddComponent<PhysicsAttachment>().attachment = art;
+        ball.AddComponent<ForceComponent>().direction = new Vector3(1f, 0f, 0f);
+        ball.SetActive(true);
+        System.Threading.Tasks.Task frames = System.Threading.Tasks.Task.Run(() => { for (int i = 0; i < 20; i++) Engine.Step(0.01f); });
+        Assert.True(frames.Wait(5000));
+        Assert.Empty(Engine.Errors);
+        Assert.Equal(SIFGameWorld.instance.GetWorldPositionBox2D(body.position), art.transform.position);
+        Assert.InRange(body.velocity.x, 0.15f, 0.25f);
     }
 
     [Fact]

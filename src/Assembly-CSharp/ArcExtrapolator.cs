@@ -12,7 +12,7 @@ public class ArcExtrapolator
 		ArcSegment arcSegment = new ArcSegment();
 		arcSegment.arc_angle = 0f;
 		this.ResetSegment(arcSegment);
-		for (int i = 2; i < count - 1; i++)
+		for (int i = 2; i < count; i++)
 		{
 			Vector2 a = this.points[i - 2];
 			Vector2 b = this.points[i - 1];

@@ -32,7 +32,7 @@ public class GlobalParticleTrail : MonoBehaviour
 	private void Update()
 	{
 		this.rateTimer += Time.deltaTime;
-		while (this.rateTimer >= this.rate)
+		while (this.rate != 0f && this.rateTimer >= this.rate)
 		{
 			this.rateTimer -= this.rate;
 			ParticleSystem.EmitParams emitParams = default(ParticleSystem.EmitParams);

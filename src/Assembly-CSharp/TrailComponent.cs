@@ -20,6 +20,10 @@ public class TrailComponent : MonoBehaviour
 	private void Update()
 	{
 		this.nodes.Add(new TrailNode(base.transform.position));
+		if (this.nodes.Count > this.length)
+		{
+			this.nodes.RemoveRange(0, this.nodes.Count - this.length);
+		}
 		this.GenerateMesh(this.mesh);
 	}
 

@@ -1960,7 +1960,7 @@ public class GameModeBase : MonoBehaviour {
         if (widescreen_bars) {
             switch (widescreen_state) {
                 case WIDESCREEN_ANIMATION_STATE.OPEN:
-                    if (!IsAnimationPlaying(widescreen_bars, "fullclose_enter", 0)) {
+                    if (IsAnimationPlaying(widescreen_bars, "fullclose_enter", 0)) {
                         widescreen_state = WIDESCREEN_ANIMATION_STATE.CLOSING;
                     }
                     break;
@@ -2357,6 +2357,8 @@ public class GameModeBase : MonoBehaviour {
         }
 
         if (leave) {
+            PlayAnimation(widescreen_bars, "fullclose_enter");
+            widescreen_state = WIDESCREEN_ANIMATION_STATE.CLOSING;
             return GAME_PHASE.PHASE_GAME_OVER;
         }
 
@@ -2937,6 +2939,9 @@ public class GameModeBase : MonoBehaviour {
         ball_dispatcher.SetActive(false);
 
         RaiseSlidingBanner(OVERTIME_STRING_FORMAT, 3f);
+
+        PlayAnimation(widescreen_bars, "fullclose_enter");
+        widescreen_state = WIDESCREEN_ANIMATION_STATE.CLOSING;
 
         hud.SetOvertimeDescription(overtime_tier);
 

@@ -5,7 +5,7 @@ public class ForceComponent:MonoBehaviour
     public Vector3 direction;
     public float duration;
 
-    void Update()
+    void FixedUpdate()
     {
         float delta_time = Time.deltaTime;
 

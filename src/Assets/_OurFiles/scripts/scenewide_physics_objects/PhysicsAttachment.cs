@@ -25,6 +25,8 @@ public class PhysicsAttachment : MonoBehaviour
     {
         if(this.attachment != null)
         {
+            this.body = GetComponent<Rigidbody2D>();
+            this.attachmentRenderer = attachment.GetComponentInChildren<MeshRenderer>();
             return;
         }
 
