@@ -328,6 +328,20 @@ public class GameplayTests
         Assert.DoesNotContain("ProgressionType=Rank", Log(() => Profile.activeProfile.IncreaseXp(20500)));
     }
 
+    // A shared popup raised again before it expires stays up for its new time.
+    [Fact]
+    public void ASharedPopupRaisedAgainLastsItsNewTime()
+    {
+        Play(GameMode.PHASE_TIMER_MODE);
+        GameObject banner = PopupManager.instance.RaisePopup(PopupType.POPUPTYPE_BANNER, 1f);
+        Run(0.5f);
+        PopupManager.instance.RaisePopup(PopupType.POPUPTYPE_BANNER, 1f);
+        Run(0.7f);
+        Assert.True(banner.activeSelf);
+        Run(0.5f);
+        Assert.False(banner.activeSelf);
+    }
+
     // A ball's effects: an attachment set beforehand follows its body, a particle trail at rate zero emits nothing
     // (and does not stall the frame), and a force pushes by the physics step whatever the frame rate.
     [Fact]

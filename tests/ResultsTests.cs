@@ -43,6 +43,7 @@ public class ResultsTests
         Until(() => rs.results_bonuses.activeSelf, 3);
         Assert.Equal("Rank Bonus", rs.rank_bonus_label.text);
         Until(() => rs.results_crowns.activeSelf, 4);
+        Assert.Equal(Vector3.one, rs.rank_bonus_label.transform.localScale);
         Assert.True(Shown(rs.king_image, (int)KING_STATE.KING_STATE_OKAY));
         Assert.Contains(Comment(rs), new[] { 1, 2, 3 }.Select(i => Tr("RESULT_OK_501-750_COMMENT" + i)));
         int earned = int.Parse(rs.crowns_value.text);

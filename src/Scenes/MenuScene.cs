@@ -37,7 +37,7 @@ public static class MenuScene
         mm.sparkleParticles = Part(m, "sparkles");
 
         mm.logo = Part(m, "logo");
-        mm.logoImageTransition = Part(m, "logo_image");
+        mm.logoImageTransition = Part(m, "logo_image", null, false);
         mm.logoRawImage = mm.logoImageTransition.gameObject.AddComponent<RawImage>();
         mm.playButton = Part(m, "btn_play", "PLAY");
         mm.myGameButton = Part(m, "btn_mygame", "MY GAME");
@@ -171,10 +171,10 @@ public static class MenuScene
         root.SetActive(true);
     }
 
-    // A screen part that its Transition shows and hides; it starts hidden.
-    static Transition Part(Transform parent, string name, string text = null)
+    // A screen part that its Transition shows and hides; it starts hidden. Its Image is its Graphic, unless it takes another.
+    static Transition Part(Transform parent, string name, string text = null, bool image = true)
     {
-        GameObject part = MenuViews.Pic(parent, name, false);
+        GameObject part = image ? MenuViews.Pic(parent, name, false) : MenuViews.Node(parent, name, false);
         if (text != null)
             MenuViews.Label(part.transform, name, text);
         Transition transition = part.AddComponent<Transition>();
@@ -185,7 +185,7 @@ public static class MenuScene
     static SpriteState States(GameObject button)
     {
         SpriteState states = button.AddComponent<SpriteState>();
-        states.states = new[] { new Sprite(), new Sprite() };
+        states.states = new Sprite[2];
         return states;
     }
 
@@ -235,7 +235,6 @@ public static class MenuScene
             TrickBibleInfo info = new TrickBibleInfo();
             info.translation = names[(int)g];
             info.gesture = g;
-            info.sprite = new Sprite();
             bible.tricks[(int)g] = info;
         }
     }

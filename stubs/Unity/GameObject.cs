@@ -57,6 +57,12 @@ namespace UnityEngine
                 transform_ = r;
                 return (T)(Component)r;
             }
+            // as in Unity, an object holds one Graphic: adding a second fails and gives null
+            if (typeof(UI.Graphic).IsAssignableFrom(typeof(T)) && components.Any(c => c is UI.Graphic))
+            {
+                Debug.LogError("Can't add component '" + typeof(T).Name + "' to " + name + ": it already has a Graphic");
+                return null;
+            }
             foreach (RequireComponent req in typeof(T).GetCustomAttributes(typeof(RequireComponent), true))
                 if (!components.Any(c => req.m_Type0.IsInstanceOfType(c)))
                     typeof(GameObject).GetMethod(nameof(AddComponent)).MakeGenericMethod(req.m_Type0).Invoke(this, null);

@@ -115,7 +115,7 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
     }
 
-    public sealed class Sprite : Object { }
+    public sealed class Sprite : Object { Sprite() { } }
 
     public class Renderer : Component
     {

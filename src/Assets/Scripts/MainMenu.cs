@@ -1197,6 +1197,7 @@ public class MainMenu : MonoBehaviour
                     AudioManager.MuteMusic(false);
                 }
 
+                Handheld.StopActivityIndicator();
                 inputBlocker.SetActive(false);
             }
             else

@@ -62,7 +62,9 @@ public class PopupManager : MonoBehaviour
 		//Add lifetime component - we won't need this for popups that stay on the screen forever.
 		if (duration > 0)
 		{
-			PopupLifeTime lifetime = popup.AddComponent<PopupLifeTime>();
+			PopupLifeTime lifetime = popup.GetComponent<PopupLifeTime>();
+			if (lifetime == null)
+				lifetime = popup.AddComponent<PopupLifeTime>();
 			lifetime.lifeTime = lifetime.lifeTimer = duration;
 		}
 		return popup;
@@ -72,13 +74,16 @@ public class PopupManager : MonoBehaviour
 	{
 		if (time > 0)
 		{
-			PopupLifeTime lifetime = popup.AddComponent<PopupLifeTime>();
+			PopupLifeTime lifetime = popup.GetComponent<PopupLifeTime>();
+			if (lifetime == null)
+				lifetime = popup.AddComponent<PopupLifeTime>();
 			lifetime.lifeTime = lifetime.lifeTimer = time;
 		}
 		else
 		{
 			if (visible_popups.Contains(popup))
 				visible_popups.Remove(popup);
+			expired_popups.Add(popup);
 		}
 	}
 

@@ -22,15 +22,15 @@ public class ResultsScreen : MonoBehaviour {
 	private List<RankUnlockInfo> rank_increases = new List<RankUnlockInfo>();
 	
 	private float[] TRANSITION_TIMES = {
-		0.0f, // RESULTS_INITIAL
-		2.0f, // RESULTS_SCOREBOARD_BONUSES
+		0.0f, // RESULTS_NONE
+		2.0f, // RESULTS_INITIAL
+		3.5f, // RESULTS_SCOREBOARD_BONUSES
 		3.5f, // RESULTS_SCOREBOARD_CROWNS
-		3.5f, // RESULTS_SCOREBOARD_RANK
+		0.0f, // RESULTS_SCOREBOARD_RANK
 		0.0f, // RESULTS_SCOREBOARD_CONTINUE
 		0.0f, // RESULTS_TUTORIAL
-		0.0f, // RESULTS_POST_TUTORIAL
-		.01f, // RESULTS_HINTS
-		0.0f, // RESULTS_MAX
+		.01f, // RESULTS_POST_TUTORIAL
+		0.0f, // RESULTS_HINTS
 	};
 	
 	private Gesture[] GESTURE_ORDER = { 
@@ -312,7 +312,7 @@ public class ResultsScreen : MonoBehaviour {
 		results_score.transform.position = scoreboard_position-results_score_offset;
 		results_score.SetGraphicAlpha(0.0f);
 		UIPositionFunctor score_functor = UIBaseFunctor.CreateFunctor<UIPositionFunctor>(results_score, score_duration, total_duration, UIFunctorLoopType.FUNCLOOP_NONE);
-		score_functor.final_position = scoreboard_position+results_score_offset;
+		score_functor.final_position = scoreboard_position;
 		UIAlphaFunctor score_alpha_functor = UIBaseFunctor.CreateFunctor<UIAlphaFunctor>(results_score, score_duration, total_duration, UIFunctorLoopType.FUNCLOOP_NONE);
 		score_alpha_functor.final_alpha = 1.0f;
 		score_alpha_functor.recurse = true;
@@ -346,7 +346,7 @@ public class ResultsScreen : MonoBehaviour {
 			rank_bonus_label.gameObject.SetActive(true);
 			rank_bonus_label.text = "Rank Bonus";
 			Vector3 end_scale = rank_bonus_label.transform.localScale;
-			PopObject(rank_bonus_label.gameObject, Vector3.zero, end_scale * 1.2f, 0.2f, RANK_BONUS_DELAY);
+			PopObject(rank_bonus_label.gameObject, end_scale, end_scale * 1.2f, 0.2f, RANK_BONUS_DELAY);
 			rank_bonus_label.color = new Color(1.0f, 1.0f, 1.0f, 0.0f);
 			UIAlphaFunctor rank_alpha_functor = UIBaseFunctor.CreateFunctor<UIAlphaFunctor>(rank_bonus_label.gameObject, 0.5f, RANK_BONUS_DELAY, UIFunctorLoopType.FUNCLOOP_NONE);
 			rank_alpha_functor.final_alpha = 1.0f;
@@ -749,6 +749,8 @@ public class ResultsScreen : MonoBehaviour {
 				total_crowns += rank_increases[i].crown_bonus;
 				Profile.activeProfile.CrownsCurrency += rank_increases[i].crown_bonus;
 			}
+			UIBaseFunctor.RemoveAllFunctors(crowns_total.gameObject);
+			SetTotalCrownWidgets(total_crowns, total_crowns, 0.0f, 0.0f);
 
 			break;
 		case RESULTS_STATE.RESULTS_STATE_TUTORIAL:

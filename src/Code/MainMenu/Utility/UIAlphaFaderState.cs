@@ -12,7 +12,7 @@ public class UIAlphaFaderState
 	{
 		this.position	=	this.start =	_start;
 		this.end	=	_end;
-		this.rate	=	((this.end-this.start)/Mathf.Abs(this.end-this.start)) * _rate;
+		this.rate	=	this.end < this.start ? -_rate : _rate;
 	}
 	
 	//return true if the state has completed...
