@@ -546,7 +546,7 @@ internal static class Dlc
             if (handleBundlesLocally)
             {
 
-                if (LoadPackFromBundle(pack))
+                if (LoadPackFromBundle(pack, highestVersion))
                 {
                     l_ps.SetStatus("Pack is in the bundle and is ok to use", PACK_STATUS.READY);
                     Global.Log("DLC: Loaded " + pack.Id + " from Bundle at url " + url);
@@ -810,7 +810,7 @@ internal static class Dlc
             {
                 Global.Log("DLC: Pack " + pack.Id + " version " + versionToLoad + " registered (not the latest version)");
             }
-            CreateAndRegisterPack(pack, files[i]);
+            CreateAndRegisterPack(pack, files[i], versionToLoad);
 
             return; // we've got the one we need and loaded it so we can stop processing the list
         }
@@ -873,7 +873,7 @@ internal static class Dlc
         Global.Log("DLC: Pack: " + bundlePath + " version: " + version.ToString() + " backgrounded");
     }
 
-    public static bool CreateAndRegisterPack(DlcPack pack, string urlLocal)
+    public static bool CreateAndRegisterPack(DlcPack pack, string urlLocal, int version)
     {
         if (AssetLoader.IsBundleLoaded(pack.Id))
         {
@@ -891,15 +891,15 @@ internal static class Dlc
 
         Global.Log("DLC: Created and Registered " + pack.Id + " at url " + urlLocal);
         AssetLoader.BundleIndexLoaded(pack, bundle);
-        _loadedVersions.Add(pack.Id, pack.Version);
+        _loadedVersions.Add(pack.Id, version);
 
         return true;
     }
 
-    private static bool LoadPackFromBundle(DlcPack pack)
+    private static bool LoadPackFromBundle(DlcPack pack, int version)
     {
         string url = Application.streamingAssetsPath + "/" + pack.Url.Replace("{Platform}", Global.GetPlatformName());
-        return CreateAndRegisterPack(pack, url);
+        return CreateAndRegisterPack(pack, url, version);
     }
 
     private static bool CheckCorrectVersion(string packName)

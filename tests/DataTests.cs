@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using MelriLor.Store;
 using UnityEngine;
 using UnityEngine.UI;
@@ -97,14 +98,34 @@ public class DataTests : IDisposable
     }
 
     [Fact]
-    public void AProfileOfAnUnknownVersionIsReplacedByANewOne()
+    public void AProfileOfAnUnknownVersionIsKeptAsideAndReplacedByANewOne()
     {
         string dir = Fresh();
-        File.WriteAllBytes(Path.Combine(dir, "slamdunk.dat"), new byte[] { (byte)'S', (byte)'D', (byte)'K', 10 });
+        byte[] unknown = { (byte)'S', (byte)'D', (byte)'K', 10 };
+        File.WriteAllBytes(Path.Combine(dir, "slamdunk.dat"), unknown);
 
         Start();
         Assert.True(Profile.activeProfile.localProfileIsNew);
         Assert.Equal(1, Profile.activeProfile.GetItemCount("court_alley"));
+        Assert.Equal(unknown, File.ReadAllBytes(Path.Combine(dir, "slamdunk.dat.bak")));
+    }
+
+    // A save from before the last mascots and tricks came loads with room for them all.
+    [Fact]
+    public void ASaveWithFewerMascotsAndTricksLoadsWithRoomForThemAll()
+    {
+        Boot();
+        foreach (string name in new[] { "mascot_power_used", "new_tutorials", "unlocked_tutorials" })
+            typeof(ProfileInstance).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Profile.activeProfile, new bool[2]);
+        foreach (string name in new[] { "mascot_uses", "gesture_counts" })
+            typeof(ProfileInstance).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Profile.activeProfile, new int[2]);
+        Profile.activeProfile.Save(true, false);
+
+        Start();
+        Assert.False(Profile.activeProfile.localProfileIsNew);
+        Assert.False(Profile.activeProfile.HasActivatedAMascot());
+        Assert.Equal(0, Profile.activeProfile.GetGestureCounts(Gesture.BALL_SWITCH));
+        Assert.False(Profile.activeProfile.GetTutorialUnlocked(Gesture.BALL_SWITCH));
     }
 
     [Fact]

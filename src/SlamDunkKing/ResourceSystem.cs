@@ -358,11 +358,13 @@ public class ResourceSystem : MonoBehaviour
         if (!worked)
         {
             Debug.Log("ERROR: Problem loading texture " + a_filePath);
+            if (freeRes == null) { DestroyResource(ref a_res); }
             return false;
         }
 
         if (a_res.tex.width == 8 && a_res.tex.height == 8)
         {
+            if (freeRes == null) { DestroyResource(ref a_res); }
             return false;
         }
 

@@ -329,9 +329,10 @@ public class Localization
                 {
                     Global.Log("Translation: Loaded loc config from local cache");
 
-                    ReadLocConfig(www.text, true);
-
-                    yield break;
+                    if (ReadLocConfig(www.text, true))
+                    {
+                        yield break;
+                    }
                 }
                 catch (System.Exception ex)
                 {

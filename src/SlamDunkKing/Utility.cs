@@ -18,14 +18,14 @@ public static class Timer
     internal static double GetTimer()
     {
         System.TimeSpan ts = stopWatch.Elapsed;
-        return (1000000000.0 * ts.Ticks) / System.Diagnostics.Stopwatch.Frequency;
+        return (1000000000.0 * ts.Ticks) / System.TimeSpan.TicksPerSecond;
     }
 
     internal static void StopTimer()
     {
         stopWatch.Stop();
         System.TimeSpan ts = stopWatch.Elapsed;
-        long nanoSeconds = (long)((1000000000.0 * ts.Ticks) / System.Diagnostics.Stopwatch.Frequency);
+        long nanoSeconds = (long)((1000000000.0 * ts.Ticks) / System.TimeSpan.TicksPerSecond);
         string elapsedTime = string.Format(nanoSeconds.ToString("#,#", System.Globalization.CultureInfo.InvariantCulture) + "ns (" + ts.TotalMilliseconds + "ms)");
         Debug.Log(title + " time: " + elapsedTime);
     }

@@ -143,6 +143,7 @@ public class ProfileInstance
             if (item.name == name)
             {
                 item.count = count;
+                SetDirty();
                 return item;
             }
         }
@@ -513,6 +514,7 @@ public class ProfileInstance
     {
         longest_combo = Mathf.Max(longest_combo, tricks);
         highest_combo_score = Mathf.Max(highest_combo_score, score);
+        SetDirty();
     }
 
     public bool GetNewTutorial(Gesture gesture)
@@ -829,11 +831,11 @@ public class ProfileInstance
         int day1DayCount = day1.DayOfYear;
         int day2DayCount = day2.DayOfYear;
 
-        if (day2DayCount == day1DayCount + 1)
+        if (day2DayCount == day1DayCount + 1 && day2.Year == day1.Year)
         {
             return true;
         }
-        else if (day2DayCount == 1)
+        else if (day2DayCount == 1 && day2.Year == day1.Year + 1)
         {
             int dayCount = DateTime.IsLeapYear(day1.Year) ? 366 : 365;
             if (day1DayCount == dayCount)
@@ -879,6 +881,7 @@ public class ProfileInstance
         if (last_day_played == 0)
         {
             last_day_played = dateAsInt;
+            consecutive_days_played = 1;
         }
 
         if (dateAsInt != last_day_played)
@@ -1175,6 +1178,15 @@ public class ProfileInstance
             catch (Exception e)
             {
                 Utility.Log("Profile", "Failed to load profile from " + filename + "\n" + e.Message);
+                // the new profile below is saved over this file: keep the unreadable one beside it
+                try
+                {
+                    File.Copy(filename, filename + ".bak", true);
+                }
+                catch (Exception copyError)
+                {
+                    Utility.Log("Profile", "Failed to keep " + filename + " - " + copyError.Message);
+                }
             }
         }
 
@@ -1334,13 +1346,13 @@ public class ProfileInstance
         coin_doubler = a_reader.ReadBoolean();
         overtime_played = a_reader.ReadBoolean();
         int num = a_reader.ReadInt32();
-        mascot_power_used = new bool[num];
+        mascot_power_used = new bool[Math.Max(num, MascotFactory.NUM_MASCOTS)];
         for (int i = 0; i < num; i++)
         {
             mascot_power_used[i] = a_reader.ReadBoolean();
         }
         num = a_reader.ReadInt32();
-        mascot_uses = new int[num];
+        mascot_uses = new int[Math.Max(num, MascotFactory.NUM_MASCOTS)];
         for (int i = 0; i < num; i++)
         {
             mascot_uses[i] = a_reader.ReadInt32();
@@ -1370,7 +1382,7 @@ public class ProfileInstance
         environment = a_reader.ReadString();
         ball = a_reader.ReadString();
         num = a_reader.ReadInt32();
-        highScores = new int[num];
+        highScores = new int[Math.Max(num, 3)];
         for (int i = 0; i < num; i++)
         {
             highScores[i] = a_reader.ReadInt32();
@@ -1385,25 +1397,25 @@ public class ProfileInstance
         total_xp = a_reader.ReadInt32();
         current_rank = (Rank)(a_reader.ReadInt32());
         num = a_reader.ReadInt32();
-        gesture_counts = new int[num];
+        gesture_counts = new int[Math.Max(num, (int)Gesture.NUM_GESTURES)];
         for (int i = 0; i < num; i++)
         {
             gesture_counts[i] = a_reader.ReadInt32();
         }
         num = a_reader.ReadInt32();
-        new_tutorials = new bool[num];
+        new_tutorials = new bool[Math.Max(num, (int)Gesture.NUM_GESTURES)];
         for (int i = 0; i < num; i++)
         {
             new_tutorials[i] = a_reader.ReadBoolean();
         }
         num = a_reader.ReadInt32();
-        unlocked_tutorials = new bool[num];
+        unlocked_tutorials = new bool[Math.Max(num, (int)Gesture.NUM_GESTURES)];
         for (int i = 0; i < num; i++)
         {
             unlocked_tutorials[i] = a_reader.ReadBoolean();
         }
         num = a_reader.ReadInt32();
-        new_category_content = new bool[num];
+        new_category_content = new bool[Math.Max(num, 4)];
         for (int i = 0; i < num; i++)
         {
             new_category_content[i] = a_reader.ReadBoolean();
@@ -1712,7 +1724,7 @@ public class ProfileInstance
         {
             if (i < other.gesture_counts.Length)
             {
-                gesture_counts[i] = other.gesture_counts[i];
+                gesture_counts[i] = Mathf.Max(gesture_counts[i], other.gesture_counts[i]);
             }
         }
         for (int i = 0; i < new_tutorials.Length; i++)

@@ -10,7 +10,11 @@ namespace MelriLor.Core
     {
         public static object Deserialise(string json)
         {
-            return ToObject(JToken.Parse(json));
+            // strings stay strings, dates included
+            using (JsonTextReader reader = new JsonTextReader(new System.IO.StringReader(json)) { DateParseHandling = DateParseHandling.None })
+            {
+                return ToObject(JToken.ReadFrom(reader));
+            }
         }
 
         public static string Serialise(object obj, bool pretty, bool escape)
