@@ -459,7 +459,7 @@ public class GameModeBase : MonoBehaviour {
         }
         else
         {
-            ball_dragger.DropBalls(OVERTIME_LENGTH, new Vector2(0f, -2f));
+            ball_dragger.DropBalls(10f, new Vector2(0f, -2f));
             ball_dispatcher.SetActive(false);
             ball_input.enabled = false;
             if (game_mode == GameMode.PHASE_TIMER_MODE)
@@ -510,14 +510,14 @@ public class GameModeBase : MonoBehaviour {
 
         mascot_meter = Mathf.Min(mascot_meter, 1f);
 
-        ball_interval = Mathf.Max(ball_interval, OFFSCREEN_EXPLOSION_DISTANCE);
+        ball_interval = Mathf.Max(ball_interval, 0.3f);
 
         total_dunks++;
 
         if (hoop_grabbed && game_mode != GameMode.PHASE_SUDDEN_DEATH_MODE)
         {
             hangtime = true;
-            max_hangtime = MAX_TUTORIAL_HANGTIME + Random.Range(0, MAX_TUTORIAL_HANGTIME);
+            max_hangtime = 25 + Random.Range(0, 25);
         }
 
         // Compliment combos with a bit of bling
@@ -631,7 +631,7 @@ public class GameModeBase : MonoBehaviour {
 
         CancelGestureChain();
 
-        ShakeCamera(0, 0f, OFFSCREEN_EXPLOSION_DISTANCE, 0.01f);
+        ShakeCamera(0, 0f, 0.3f, 0.01f);
 
         GameObject bomb_explosion = game_world.InstanceObject("BombExplosion", ball.GetComponent<BallState>().physicsAttachment.attachment.transform.position, Quaternion.identity);
 
@@ -695,7 +695,7 @@ public class GameModeBase : MonoBehaviour {
 
         if (ball_dragger.Dragging(ball_body))
         {
-            ball_dragger.Drop(ball_body, OVERTIME_LENGTH);
+            ball_dragger.Drop(ball_body, 10f);
         }
 
         // Stop ball exit velocity
@@ -1259,7 +1259,7 @@ public class GameModeBase : MonoBehaviour {
         SetupDunkPopup(POINTS_POPUP.POINTS_POPUP_SHATTERED, string.Empty, 0, true);
 
 
-        StartSlowMotion(1.2f, 0.2f, OFFSCREEN_EXPLOSION_DISTANCE, 0.1f);
+        StartSlowMotion(1.2f, 0.2f, 0.3f, 0.1f);
 
         PlayAnimation(widescreen_bars, "straight_enter");
 
@@ -1806,7 +1806,7 @@ public class GameModeBase : MonoBehaviour {
                 }
 
                 Vector3 hoop_center = SIFGameWorld.instance.GetHoopCenter();
-                hoop_center.y -= BALL_DROP_TIME;
+                hoop_center.y -= 0.1f;
 
                 hangtime_meter = 0f;
 
@@ -1953,7 +1953,7 @@ public class GameModeBase : MonoBehaviour {
             ChangeBackBoardState(BACKBOARD_STATE.BBS_EXIT);
         }
 
-        if (time_since_last_bomb_exploded >= PHASE_LENGTH_INTRO && time_since_last_bomb_exploded - delta_time < PHASE_LENGTH_INTRO) {
+        if (time_since_last_bomb_exploded >= BOMB_PAUSE_TIME + BOMBED_BACKBOARD_RESTORE_TIME && time_since_last_bomb_exploded - delta_time < BOMB_PAUSE_TIME + BOMBED_BACKBOARD_RESTORE_TIME) {
             ChangeBackBoardState(BACKBOARD_STATE.BBS_ENTER);
         }
 
@@ -2094,7 +2094,7 @@ public class GameModeBase : MonoBehaviour {
         if (Profile.activeProfile.BallsDunked <= 0)
         {
             if(num_balls <= 0 && time_since_last_ball_dropped > TUTORIAL_BALL_SPAWN_INTERVAL){
-                GameObject ball = ball_dispatcher.SpawnBall("StandardBall", new Vector3(OVERTIME_LENGTH, 0f, 0f), new Vector2(-3, 15f));
+                GameObject ball = ball_dispatcher.SpawnBall("StandardBall", new Vector3(10f, 0f, 0f), new Vector2(-3, 15f));
 
                 GameObject arrow = SIFGameWorld.instance.InstanceObject("DunkMe", Vector3.zero, Quaternion.identity);
                 if (arrow != null) {
@@ -2108,7 +2108,7 @@ public class GameModeBase : MonoBehaviour {
             if (Profile.activeProfile.BombsSwatted <= 0)
             {
                 if (time_since_last_bomb_exploded >= BOMB_PAUSE_TIME && num_balls <= 0) {
-                    GameObject bomb = ball_dispatcher.SpawnBall("BadBall", new Vector3(OVERTIME_LENGTH, 0f, 0f), new Vector2(-5f, 14f));
+                    GameObject bomb = ball_dispatcher.SpawnBall("BadBall", new Vector3(10f, 0f, 0f), new Vector2(-5f, 14f));
 
                     GameObject arrow = SIFGameWorld.instance.InstanceObject("SwatMe", Vector3.zero, Quaternion.identity);
                     if (arrow != null) {
@@ -2134,7 +2134,7 @@ public class GameModeBase : MonoBehaviour {
                     }
 
                     if (tutorial_in_play && num_balls == 0) {
-                        ball_dispatcher.SpawnBall("StandardBall", new Vector3(OVERTIME_LENGTH, 0f, 0f), new Vector2(-3, 15f));
+                        ball_dispatcher.SpawnBall("StandardBall", new Vector3(10f, 0f, 0f), new Vector2(-3, 15f));
                     }
                 }
             }
@@ -2223,11 +2223,11 @@ public class GameModeBase : MonoBehaviour {
                     if (num_balls == 0 && time_since_last_ball_dropped > TUTORIAL_BALL_SPAWN_INTERVAL)
                     {
                         CancelGestureChain();
-                        tutorial_ball_1 = ball_dispatcher.SpawnBall("StandardBall", new Vector3(OVERTIME_LENGTH, 0f, 0f), new Vector2(-3, 15f));
+                        tutorial_ball_1 = ball_dispatcher.SpawnBall("StandardBall", new Vector3(10f, 0f, 0f), new Vector2(-3, 15f));
                     }
                     else if (num_balls == 1 && ball_dragger.GetTotalNumBalls() == 1)
                     {
-                        tutorial_ball_2 = ball_dispatcher.SpawnBall("StandardBall", new Vector3(OVERTIME_LENGTH, 0f, 0f), new Vector2(-3, 15f));
+                        tutorial_ball_2 = ball_dispatcher.SpawnBall("StandardBall", new Vector3(10f, 0f, 0f), new Vector2(-3, 15f));
                         multi_balls_spawned = true;
                     }
                 }
@@ -2235,7 +2235,7 @@ public class GameModeBase : MonoBehaviour {
         } else if (time_since_last_ball_dropped > TUTORIAL_BALL_SPAWN_INTERVAL &&
                 num_balls == 0 &&
                 !hangtime) {
-            tutorial_ball_1 = ball_dispatcher.SpawnBall("StandardBall", new Vector3(OVERTIME_LENGTH, 0f, 0f), new Vector2(-3, 15f));
+            tutorial_ball_1 = ball_dispatcher.SpawnBall("StandardBall", new Vector3(10f, 0f, 0f), new Vector2(-3, 15f));
             tutorial_ball_2 = null;
         }
 
@@ -3049,7 +3049,7 @@ public class GameModeBase : MonoBehaviour {
 
 
     void HoopLetgo(GameObject hoop) {
-        if (hangtime_count >= MAX_TUTORIAL_HANGTIME)
+        if (hangtime_count >= 25)
         {
             SocialManager.instance.AwardAchievement(SocialManager.ACHIEVEMENT_4);
         }
@@ -3275,7 +3275,7 @@ public class GameModeBase : MonoBehaviour {
 
         game_world.InstanceObject("BadBallOffScreenExplosion", position, Quaternion.identity);
 
-        ShakeCamera(0f, 0f, OFFSCREEN_EXPLOSION_DISTANCE, 0.05f);
+        ShakeCamera(0f, 0f, 0.3f, 0.05f);
 
         AudioManager.PlaySound("bomb_explodes_quiet");
 
@@ -3299,7 +3299,7 @@ public class GameModeBase : MonoBehaviour {
 
             popup.transform.position = new Vector3(pos.x + corner_pos.x,pos.y + corner_pos.y,0f);
 
-            ScorePopupEffect(popup, new Vector3(0f, OVERTIME_LENGTH, 0f));
+            ScorePopupEffect(popup, new Vector3(0f, 10f, 0f));
         }
     }
 
@@ -3547,7 +3547,7 @@ public class GameModeBase : MonoBehaviour {
 
         points_per_bomb = 0;
 
-        overtime_spawn_rate = OFFSCREEN_EXPLOSION_DISTANCE;
+        overtime_spawn_rate = 0.3f;
         overtime_spawn_timer = 0f;
 
         ball_interval = start_ball_interval;
