@@ -3712,7 +3712,7 @@ public class GameModeBase : MonoBehaviour {
         } else {
             float max_rank_multiplier = 3f;
             int curr_rank = (int)Profile.activeProfile.GetRank();
-            int max_rank = 13;
+            int max_rank = (int)Rank.KING;
             rank_bonus = 1f + ((float)curr_rank / (float)max_rank) * (max_rank_multiplier - 1f);
         }
     }
