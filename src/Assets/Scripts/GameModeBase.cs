@@ -100,7 +100,7 @@ public class GameModeBase : MonoBehaviour {
 
     public GameHud hud;
 
-    int[] total_gesture_counts = new int[12];
+    int[] total_gesture_counts = new int[(int)Gesture.NUM_GESTURES];
 
 
     int broken_backboards = 0;
@@ -164,7 +164,7 @@ public class GameModeBase : MonoBehaviour {
     public int final_score = 0;
     int coins = 0;
 
-    GestureDefinition[] gesture_definitions = new GestureDefinition[12];
+    GestureDefinition[] gesture_definitions = new GestureDefinition[(int)Gesture.NUM_GESTURES];
     Bonus[] bonus_definitions = new Bonus[62];
 
     bool hoop_grabbed;
@@ -1095,7 +1095,7 @@ public class GameModeBase : MonoBehaviour {
             SocialManager.instance.AwardAchievement(SocialManager.ACHIEVEMENT_17);
         }
 
-        for (int i = 0; i < 12; ++i)
+        for (int i = 0; i < (int)Gesture.NUM_GESTURES; ++i)
         {
             int count = gesture_chain.GetGestureCount((Gesture)i);
 
@@ -2991,7 +2991,7 @@ public class GameModeBase : MonoBehaviour {
 
     void RecordGestureCounts()
     {
-        for (int i = 0; i < 12; ++i)
+        for (int i = 0; i < (int)Gesture.NUM_GESTURES; ++i)
         {
             Profile.activeProfile.IncrementGestureCounts((Gesture)i, total_gesture_counts[i]);
         }
@@ -3008,7 +3008,7 @@ public class GameModeBase : MonoBehaviour {
         an_event.AddInt("Moves", total_dunks);
 
         string tricks = string.Empty;
-        for(int i = 0; i < 12; ++i)
+        for(int i = 0; i < (int)Gesture.NUM_GESTURES; ++i)
         {
             tricks += total_gesture_counts[i] + ",";
         }
