@@ -165,7 +165,7 @@ public class GameModeBase : MonoBehaviour {
     int coins = 0;
 
     GestureDefinition[] gesture_definitions = new GestureDefinition[(int)Gesture.NUM_GESTURES];
-    Bonus[] bonus_definitions = new Bonus[62];
+    Bonus[] bonus_definitions = new Bonus[(int)BONUSES.NUM_BONUSES];
 
     bool hoop_grabbed;
     bool hangtime;
@@ -2589,303 +2589,303 @@ public class GameModeBase : MonoBehaviour {
 
     void AwardStreakBonuses()
     {
-        bonus_definitions[0].amount = longest_streak;
-        streak_bonuses.Add(bonus_definitions[0]);
+        bonus_definitions[(int)BONUSES.LONGEST_STREAK].amount = longest_streak;
+        streak_bonuses.Add(bonus_definitions[(int)BONUSES.LONGEST_STREAK]);
     }
 
     void AwardComboBonuses()
     {
-        combo_bonuses.Add(bonus_definitions[1]);
+        combo_bonuses.Add(bonus_definitions[(int)BONUSES.NO_COMBO_BONUS]);
 
         if (total_gesture_dunks > 10)
         {
-            combo_bonuses.Add(bonus_definitions[2]);
+            combo_bonuses.Add(bonus_definitions[(int)BONUSES.COMBO_DUNK_1]);
         }
 
         if (total_gesture_dunks > 25)
         {
-            combo_bonuses.Add(bonus_definitions[3]);
+            combo_bonuses.Add(bonus_definitions[(int)BONUSES.COMBO_DUNK_2]);
         }
 
         if (total_gesture_dunks > 50)
         {
-            combo_bonuses.Add(bonus_definitions[4]);
+            combo_bonuses.Add(bonus_definitions[(int)BONUSES.COMBO_DUNK_3]);
         }
 
         if (longest_chain_length >= 2)
         {
-            combo_bonuses.Add(bonus_definitions[5]);
+            combo_bonuses.Add(bonus_definitions[(int)BONUSES.COMBO_CHAIN_1]);
         }
 
         if (longest_chain_length >= 3)
         {
-            combo_bonuses.Add(bonus_definitions[6]);
+            combo_bonuses.Add(bonus_definitions[(int)BONUSES.COMBO_CHAIN_2]);
         }
 
         if (longest_chain_length >= 5)
         {
-            combo_bonuses.Add(bonus_definitions[7]);
+            combo_bonuses.Add(bonus_definitions[(int)BONUSES.COMBO_CHAIN_3]);
         }
 
         int num_unique_chains = gesture_tracker.GetNumUniqueChains(0);
         if (num_unique_chains >= 3)
         {
-            combo_bonuses.Add(bonus_definitions[8]);
+            combo_bonuses.Add(bonus_definitions[(int)BONUSES.UNIQUE_COMBO_1]);
         }
 
         if (num_unique_chains >= 5)
         {
-            combo_bonuses.Add(bonus_definitions[9]);
+            combo_bonuses.Add(bonus_definitions[(int)BONUSES.UNIQUE_COMBO_2]);
         }
 
         if (num_unique_chains >= 7)
         {
-            combo_bonuses.Add(bonus_definitions[10]);
+            combo_bonuses.Add(bonus_definitions[(int)BONUSES.UNIQUE_COMBO_3]);
         }
     }
 
     void AwardDunkBonuses()
     {
-        dunk_bonuses.Add(bonus_definitions[13]);
+        dunk_bonuses.Add(bonus_definitions[(int)BONUSES.NO_DUNK_BONUS]);
 
         if (total_gesture_counts[(int)Gesture.AIR_GORDON] >= 3)
         {
-            dunk_bonuses.Add(bonus_definitions[14]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.HEIR_JORDON_1]);
         }
 
         if (total_gesture_counts[(int)Gesture.AIR_GORDON] >= 5)
         {
-            dunk_bonuses.Add(bonus_definitions[15]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.HEIR_JORDON_2]);
         }
 
         if (total_gesture_counts[(int)Gesture.AIR_GORDON] >= 10)
         {
-            dunk_bonuses.Add(bonus_definitions[16]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.HEIR_JORDON_3]);
         }
 
         if (total_gesture_counts[(int)Gesture.ALLEYOOP] >= 3)
         {
-            dunk_bonuses.Add(bonus_definitions[17]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.ALLEYOOP_1]);
         }
 
         if (total_gesture_counts[(int)Gesture.ALLEYOOP] >= 5)
         {
-            dunk_bonuses.Add(bonus_definitions[18]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.ALLEYOOP_2]);
         }
 
         if (total_gesture_counts[(int)Gesture.ALLEYOOP] >= 10)
         {
-            dunk_bonuses.Add(bonus_definitions[19]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.ALLEYOOP_3]);
         }
 
         if (total_gesture_counts[(int)Gesture.WINDMILL] >= 5)
         {
-            dunk_bonuses.Add(bonus_definitions[20]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.WINDMILL_1]);
         }
 
         if (total_gesture_counts[(int)Gesture.WINDMILL] >= 10)
         {
-            dunk_bonuses.Add(bonus_definitions[21]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.WINDMILL_2]);
         }
 
         if (total_gesture_counts[(int)Gesture.WINDMILL] >= 25)
         {
-            dunk_bonuses.Add(bonus_definitions[22]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.WINDMILL_3]);
         }
 
         if (total_gesture_counts[(int)Gesture.REBOUND] >= 5)
         {
-            dunk_bonuses.Add(bonus_definitions[23]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.REBOUND_1]);
         }
 
         if (total_gesture_counts[(int)Gesture.REBOUND] >= 10)
         {
-            dunk_bonuses.Add(bonus_definitions[24]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.REBOUND_2]);
         }
 
         if (total_gesture_counts[(int)Gesture.REBOUND] >= 25)
         {
-            dunk_bonuses.Add(bonus_definitions[25]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.REBOUND_3]);
         }
 
         if (total_gesture_counts[(int)Gesture.HANGTIME] >= 50)
         {
-            dunk_bonuses.Add(bonus_definitions[26]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.HONEY_DIP_1]);
         }
 
         if (total_gesture_counts[(int)Gesture.HANGTIME] >= 100)
         {
-            dunk_bonuses.Add(bonus_definitions[27]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.HONEY_DIP_2]);
         }
 
         if (total_gesture_counts[(int)Gesture.HANGTIME] >= 150)
         {
-            dunk_bonuses.Add(bonus_definitions[28]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.HONEY_DIP_3]);
         }
 
         if (total_gesture_counts[(int)Gesture.BOTTOMS_UP] >= 10)
         {
-            dunk_bonuses.Add(bonus_definitions[29]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.BOTTOMS_UP_1]);
         }
 
         if (total_gesture_counts[(int)Gesture.BOTTOMS_UP] >= 25)
         {
-            dunk_bonuses.Add(bonus_definitions[30]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.BOTTOMS_UP_2]);
         }
 
         if (total_gesture_counts[(int)Gesture.BOTTOMS_UP] >= 50)
         {
-            dunk_bonuses.Add(bonus_definitions[31]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.BOTTOMS_UP_3]);
         }
 
         if (total_gesture_counts[(int)Gesture.BALL_SWITCH] >= 5)
         {
-            dunk_bonuses.Add(bonus_definitions[32]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.SWITCH_1]);
         }
 
         if (total_gesture_counts[(int)Gesture.BALL_SWITCH] >= 10)
         {
-            dunk_bonuses.Add(bonus_definitions[33]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.SWITCH_2]);
         }
 
         if (total_gesture_counts[(int)Gesture.BALL_SWITCH] >= 15)
         {
-            dunk_bonuses.Add(bonus_definitions[34]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.SWITCH_3]);
         }
 
         if (total_gesture_counts[(int)Gesture.TOMAHAWK] >= 3)
         {
-            dunk_bonuses.Add(bonus_definitions[38]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.TOMAHAWK_1]);
         }
 
         if (total_gesture_counts[(int)Gesture.TOMAHAWK] >= 5)
         {
-            dunk_bonuses.Add(bonus_definitions[39]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.TOMAHAWK_2]);
         }
 
         if (total_gesture_counts[(int)Gesture.TOMAHAWK] >= 10)
         {
-            dunk_bonuses.Add(bonus_definitions[40]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.TOMAHAWK_3]);
         }
 
         if (total_gesture_counts[(int)Gesture.ROCK_THE_CRADLE] >= 3)
         {
-            dunk_bonuses.Add(bonus_definitions[35]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.ROCK_THE_CRADLE_1]);
         }
 
         if (total_gesture_counts[(int)Gesture.ROCK_THE_CRADLE] >= 5)
         {
-            dunk_bonuses.Add(bonus_definitions[36]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.ROCK_THE_CRADLE_2]);
         }
 
         if (total_gesture_counts[(int)Gesture.ROCK_THE_CRADLE] >= 10)
         {
-            dunk_bonuses.Add(bonus_definitions[37]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.ROCK_THE_CRADLE_3]);
         }
 
         if (total_gesture_counts[(int)Gesture.SUPERMAN] >= 3)
         {
-            dunk_bonuses.Add(bonus_definitions[41]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.SUPERMAN_1]);
         }
 
         if (total_gesture_counts[(int)Gesture.SUPERMAN] >= 5)
         {
-            dunk_bonuses.Add(bonus_definitions[42]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.SUPERMAN_2]);
         }
 
         if (total_gesture_counts[(int)Gesture.SUPERMAN] >= 10)
         {
-            dunk_bonuses.Add(bonus_definitions[43]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.SUPERMAN_3]);
         }
 
         if (total_gesture_counts[(int)Gesture.DOUBLE_WINDMILL] >= 5)
         {
-            dunk_bonuses.Add(bonus_definitions[44]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.CORKSCREW_1]);
         }
 
         if (total_gesture_counts[(int)Gesture.DOUBLE_WINDMILL] >= 10)
         {
-            dunk_bonuses.Add(bonus_definitions[45]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.CORKSCREW_2]);
         }
 
         if (total_gesture_counts[(int)Gesture.DOUBLE_WINDMILL] >= 25)
         {
-            dunk_bonuses.Add(bonus_definitions[46]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.CORKSCREW_3]);
         }
 
         if (total_gesture_counts[(int)Gesture.DOUBLE_CLUTCH] >= 3)
         {
-            dunk_bonuses.Add(bonus_definitions[47]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.DOUBLE_CLUTCH_1]);
         }
 
         if (total_gesture_counts[(int)Gesture.DOUBLE_CLUTCH] >= 5)
         {
-            dunk_bonuses.Add(bonus_definitions[48]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.DOUBLE_CLUTCH_2]);
         }
 
         if (total_gesture_counts[(int)Gesture.DOUBLE_CLUTCH] >= 10)
         {
-            dunk_bonuses.Add(bonus_definitions[49]);
+            dunk_bonuses.Add(bonus_definitions[(int)BONUSES.DOUBLE_CLUTCH_3]);
         }
     }
 
     void AwardGameplayBonuses()
     {
-        gameplay_bonuses.Add(bonus_definitions[50]);
+        gameplay_bonuses.Add(bonus_definitions[(int)BONUSES.NO_GAMEPLAY_BONUS]);
 
         if (bad_balls_swatted >= 3)
         {
-            gameplay_bonuses.Add(bonus_definitions[51]);
+            gameplay_bonuses.Add(bonus_definitions[(int)BONUSES.BOMBS_SWATTED_1]);
         }
 
         if (bad_balls_swatted >= 5)
         {
-            gameplay_bonuses.Add(bonus_definitions[52]);
+            gameplay_bonuses.Add(bonus_definitions[(int)BONUSES.BOMBS_SWATTED_2]);
         }
 
         if (bad_balls_swatted >= 10)
         {
-            gameplay_bonuses.Add(bonus_definitions[53]);
+            gameplay_bonuses.Add(bonus_definitions[(int)BONUSES.BOMBS_SWATTED_3]);
         }
 
         if (score % 5 == 0 && score > 0)
         {
-            gameplay_bonuses.Add(bonus_definitions[54]);
+            gameplay_bonuses.Add(bonus_definitions[(int)BONUSES.MULTIPLE_OF_5]);
         }
 
         if (score % 10 == 0 && score > 0)
         {
-            gameplay_bonuses.Add(bonus_definitions[55]);
+            gameplay_bonuses.Add(bonus_definitions[(int)BONUSES.MULTIPLE_OF_10]);
         }
 
         if (overtime_tier == OvertimeTier.GOLD)
         {
-            gameplay_bonuses.Add(bonus_definitions[58]);
+            gameplay_bonuses.Add(bonus_definitions[(int)BONUSES.OVERTIME_GOLD]);
         }
 
         if (overtime_tier == OvertimeTier.SILVER)
         {
-            gameplay_bonuses.Add(bonus_definitions[57]);
+            gameplay_bonuses.Add(bonus_definitions[(int)BONUSES.OVERTIME_SILVER]);
         }
 
         if (overtime_tier == OvertimeTier.BRONZE)
         {
-            gameplay_bonuses.Add(bonus_definitions[56]);
+            gameplay_bonuses.Add(bonus_definitions[(int)BONUSES.OVERTIME_BRONZE]);
         }
 
         if (score == 54)
         {
-            gameplay_bonuses.Add(bonus_definitions[59]);
+            gameplay_bonuses.Add(bonus_definitions[(int)BONUSES.RANDOM_SCORE]);
         }
 
         if (standard_balls_dropped == 0)
         {
-            gameplay_bonuses.Add(bonus_definitions[60]);
+            gameplay_bonuses.Add(bonus_definitions[(int)BONUSES.NO_BALLS_DROPPED]);
         }
 
         if (mascots_used >= 3)
         {
-            gameplay_bonuses.Add(bonus_definitions[61]);
+            gameplay_bonuses.Add(bonus_definitions[(int)BONUSES.MASCOTS_USED]);
         }
     }
 
@@ -3638,74 +3638,74 @@ public class GameModeBase : MonoBehaviour {
 
     void InitBonuses()
     {
-        bonus_definitions[0] = new Bonus("Longest Streak", 0);
+        bonus_definitions[(int)BONUSES.LONGEST_STREAK] = new Bonus("Longest Streak", 0);
 
-        bonus_definitions[1] = new Bonus("Combo Bonus", 0);
-        bonus_definitions[2] = new Bonus("10 Combo Dunks", 10);
-        bonus_definitions[3] = new Bonus("25 Combo Dunks", 25);
-        bonus_definitions[4] = new Bonus("50+ Combo Dunks", 35);
+        bonus_definitions[(int)BONUSES.NO_COMBO_BONUS] = new Bonus("Combo Bonus", 0);
+        bonus_definitions[(int)BONUSES.COMBO_DUNK_1] = new Bonus("10 Combo Dunks", 10);
+        bonus_definitions[(int)BONUSES.COMBO_DUNK_2] = new Bonus("25 Combo Dunks", 25);
+        bonus_definitions[(int)BONUSES.COMBO_DUNK_3] = new Bonus("50+ Combo Dunks", 35);
 
-        bonus_definitions[5] = new Bonus("2 Trick Chain", 10);
-        bonus_definitions[6] = new Bonus("3 Trick Chain", 30);
-        bonus_definitions[7] = new Bonus("5+ Trick Chain", 50);
+        bonus_definitions[(int)BONUSES.COMBO_CHAIN_1] = new Bonus("2 Trick Chain", 10);
+        bonus_definitions[(int)BONUSES.COMBO_CHAIN_2] = new Bonus("3 Trick Chain", 30);
+        bonus_definitions[(int)BONUSES.COMBO_CHAIN_3] = new Bonus("5+ Trick Chain", 50);
 
-        bonus_definitions[8] = new Bonus("3 Unique Chains", 25);
-        bonus_definitions[9] = new Bonus("5 Unique Chains", 50);
-        bonus_definitions[10] = new Bonus("7 Unique Chains", 75);
+        bonus_definitions[(int)BONUSES.UNIQUE_COMBO_1] = new Bonus("3 Unique Chains", 25);
+        bonus_definitions[(int)BONUSES.UNIQUE_COMBO_2] = new Bonus("5 Unique Chains", 50);
+        bonus_definitions[(int)BONUSES.UNIQUE_COMBO_3] = new Bonus("7 Unique Chains", 75);
 
-        bonus_definitions[11] = new Bonus("Combo every Ball While Mascot is active", 250);
-        bonus_definitions[12] = new Bonus("Use every trick in a single combo", 500);
+        bonus_definitions[(int)BONUSES.COMBO_EVERY_BALL] = new Bonus("Combo every Ball While Mascot is active", 250);
+        bonus_definitions[(int)BONUSES.COMBO_ALL] = new Bonus("Use every trick in a single combo", 500);
 
-        bonus_definitions[13] = new Bonus("Dunk Bonus", 0);
-        bonus_definitions[14] = new Bonus("3 Air Gordons", 15);
-        bonus_definitions[15] = new Bonus("5 Air Gordons", 25);
-        bonus_definitions[16] = new Bonus("10 Heir Jordons", 30);
-        bonus_definitions[17] = new Bonus("3 Alleyoops", 20);
-        bonus_definitions[18] = new Bonus("5 Alleyoops", 40);
-        bonus_definitions[19] = new Bonus("10 Alleyoops", 60);
-        bonus_definitions[20] = new Bonus("5 Windmills", 15);
-        bonus_definitions[21] = new Bonus("10 Windmills", 25);
-        bonus_definitions[22] = new Bonus("25 Windmill", 35);
-        bonus_definitions[23] = new Bonus("5 Rebounds", 10);
-        bonus_definitions[24] = new Bonus("10 Rebounds", 25);
-        bonus_definitions[25] = new Bonus("25 Rebounds", 50);
-        bonus_definitions[26] = new Bonus("50 Honey Dip Points", 25);
-        bonus_definitions[27] = new Bonus("100 Honey Dip Points", 50);
-        bonus_definitions[28] = new Bonus("150 Honey Dip points", 75);
-        bonus_definitions[29] = new Bonus("10 Bottoms Ups", 15);
-        bonus_definitions[30] = new Bonus("25 Bottoms Ups", 25);
-        bonus_definitions[31] = new Bonus("50 Bottoms Ups", 35);
-        bonus_definitions[32] = new Bonus("5 Juggles", 20);
-        bonus_definitions[33] = new Bonus("10 Juggles", 30);
-        bonus_definitions[34] = new Bonus("15 Juggles", 40);
-        bonus_definitions[38] = new Bonus("3 Tomahawks", 10);
-        bonus_definitions[39] = new Bonus("5 Tomahawks", 20);
-        bonus_definitions[40] = new Bonus("10 Tomahawks", 30);
-        bonus_definitions[35] = new Bonus("3 Rock The Cradles", 10);
-        bonus_definitions[36] = new Bonus("5 Rock The Cradles", 20);
-        bonus_definitions[37] = new Bonus("10 Rock The Cradles", 30);
-        bonus_definitions[41] = new Bonus("3 Supermans", 10);
-        bonus_definitions[42] = new Bonus("5 Supermans", 20);
-        bonus_definitions[43] = new Bonus("10 Supermans", 30);
-        bonus_definitions[44] = new Bonus("5 Corkscrews", 10);
-        bonus_definitions[45] = new Bonus("10 Corkscrews", 20);
-        bonus_definitions[46] = new Bonus("25 Corkscrews", 30);
-        bonus_definitions[47] = new Bonus("3 Double Clutches", 15);
-        bonus_definitions[48] = new Bonus("5 Double Clutches", 25);
-        bonus_definitions[49] = new Bonus("10 Double Clutches", 35);
+        bonus_definitions[(int)BONUSES.NO_DUNK_BONUS] = new Bonus("Dunk Bonus", 0);
+        bonus_definitions[(int)BONUSES.HEIR_JORDON_1] = new Bonus("3 Air Gordons", 15);
+        bonus_definitions[(int)BONUSES.HEIR_JORDON_2] = new Bonus("5 Air Gordons", 25);
+        bonus_definitions[(int)BONUSES.HEIR_JORDON_3] = new Bonus("10 Heir Jordons", 30);
+        bonus_definitions[(int)BONUSES.ALLEYOOP_1] = new Bonus("3 Alleyoops", 20);
+        bonus_definitions[(int)BONUSES.ALLEYOOP_2] = new Bonus("5 Alleyoops", 40);
+        bonus_definitions[(int)BONUSES.ALLEYOOP_3] = new Bonus("10 Alleyoops", 60);
+        bonus_definitions[(int)BONUSES.WINDMILL_1] = new Bonus("5 Windmills", 15);
+        bonus_definitions[(int)BONUSES.WINDMILL_2] = new Bonus("10 Windmills", 25);
+        bonus_definitions[(int)BONUSES.WINDMILL_3] = new Bonus("25 Windmill", 35);
+        bonus_definitions[(int)BONUSES.REBOUND_1] = new Bonus("5 Rebounds", 10);
+        bonus_definitions[(int)BONUSES.REBOUND_2] = new Bonus("10 Rebounds", 25);
+        bonus_definitions[(int)BONUSES.REBOUND_3] = new Bonus("25 Rebounds", 50);
+        bonus_definitions[(int)BONUSES.HONEY_DIP_1] = new Bonus("50 Honey Dip Points", 25);
+        bonus_definitions[(int)BONUSES.HONEY_DIP_2] = new Bonus("100 Honey Dip Points", 50);
+        bonus_definitions[(int)BONUSES.HONEY_DIP_3] = new Bonus("150 Honey Dip points", 75);
+        bonus_definitions[(int)BONUSES.BOTTOMS_UP_1] = new Bonus("10 Bottoms Ups", 15);
+        bonus_definitions[(int)BONUSES.BOTTOMS_UP_2] = new Bonus("25 Bottoms Ups", 25);
+        bonus_definitions[(int)BONUSES.BOTTOMS_UP_3] = new Bonus("50 Bottoms Ups", 35);
+        bonus_definitions[(int)BONUSES.SWITCH_1] = new Bonus("5 Juggles", 20);
+        bonus_definitions[(int)BONUSES.SWITCH_2] = new Bonus("10 Juggles", 30);
+        bonus_definitions[(int)BONUSES.SWITCH_3] = new Bonus("15 Juggles", 40);
+        bonus_definitions[(int)BONUSES.TOMAHAWK_1] = new Bonus("3 Tomahawks", 10);
+        bonus_definitions[(int)BONUSES.TOMAHAWK_2] = new Bonus("5 Tomahawks", 20);
+        bonus_definitions[(int)BONUSES.TOMAHAWK_3] = new Bonus("10 Tomahawks", 30);
+        bonus_definitions[(int)BONUSES.ROCK_THE_CRADLE_1] = new Bonus("3 Rock The Cradles", 10);
+        bonus_definitions[(int)BONUSES.ROCK_THE_CRADLE_2] = new Bonus("5 Rock The Cradles", 20);
+        bonus_definitions[(int)BONUSES.ROCK_THE_CRADLE_3] = new Bonus("10 Rock The Cradles", 30);
+        bonus_definitions[(int)BONUSES.SUPERMAN_1] = new Bonus("3 Supermans", 10);
+        bonus_definitions[(int)BONUSES.SUPERMAN_2] = new Bonus("5 Supermans", 20);
+        bonus_definitions[(int)BONUSES.SUPERMAN_3] = new Bonus("10 Supermans", 30);
+        bonus_definitions[(int)BONUSES.CORKSCREW_1] = new Bonus("5 Corkscrews", 10);
+        bonus_definitions[(int)BONUSES.CORKSCREW_2] = new Bonus("10 Corkscrews", 20);
+        bonus_definitions[(int)BONUSES.CORKSCREW_3] = new Bonus("25 Corkscrews", 30);
+        bonus_definitions[(int)BONUSES.DOUBLE_CLUTCH_1] = new Bonus("3 Double Clutches", 15);
+        bonus_definitions[(int)BONUSES.DOUBLE_CLUTCH_2] = new Bonus("5 Double Clutches", 25);
+        bonus_definitions[(int)BONUSES.DOUBLE_CLUTCH_3] = new Bonus("10 Double Clutches", 35);
 
-        bonus_definitions[50] = new Bonus("Gameplay Bonus", 0);
-        bonus_definitions[51] = new Bonus("3 Bombs Swatted", 10);
-        bonus_definitions[52] = new Bonus("5 Bombs Swatted", 20);
-        bonus_definitions[53] = new Bonus("10 Bombs Swatted", 30);
-        bonus_definitions[54] = new Bonus("Multiple of 5", 50);
-        bonus_definitions[55] = new Bonus("Multiple of 10", 100);
-        bonus_definitions[56] = new Bonus("Bronze Overtime Earned", 25);
-        bonus_definitions[57] = new Bonus("Silver Overtime Earned", 50);
-        bonus_definitions[58] = new Bonus("Gold Overtime Earned", 100);
-        bonus_definitions[59] = new Bonus("54 Points!", 540);
-        bonus_definitions[60] = new Bonus("No Balls Dropped", 50);
-        bonus_definitions[61] = new Bonus("3+ Mascots Used", 100);
+        bonus_definitions[(int)BONUSES.NO_GAMEPLAY_BONUS] = new Bonus("Gameplay Bonus", 0);
+        bonus_definitions[(int)BONUSES.BOMBS_SWATTED_1] = new Bonus("3 Bombs Swatted", 10);
+        bonus_definitions[(int)BONUSES.BOMBS_SWATTED_2] = new Bonus("5 Bombs Swatted", 20);
+        bonus_definitions[(int)BONUSES.BOMBS_SWATTED_3] = new Bonus("10 Bombs Swatted", 30);
+        bonus_definitions[(int)BONUSES.MULTIPLE_OF_5] = new Bonus("Multiple of 5", 50);
+        bonus_definitions[(int)BONUSES.MULTIPLE_OF_10] = new Bonus("Multiple of 10", 100);
+        bonus_definitions[(int)BONUSES.OVERTIME_BRONZE] = new Bonus("Bronze Overtime Earned", 25);
+        bonus_definitions[(int)BONUSES.OVERTIME_SILVER] = new Bonus("Silver Overtime Earned", 50);
+        bonus_definitions[(int)BONUSES.OVERTIME_GOLD] = new Bonus("Gold Overtime Earned", 100);
+        bonus_definitions[(int)BONUSES.RANDOM_SCORE] = new Bonus("54 Points!", 540);
+        bonus_definitions[(int)BONUSES.NO_BALLS_DROPPED] = new Bonus("No Balls Dropped", 50);
+        bonus_definitions[(int)BONUSES.MASCOTS_USED] = new Bonus("3+ Mascots Used", 100);
 
         if (game_mode == GameMode.PHASE_SUDDEN_DEATH_MODE) {
             rank_bonus = 0f;
