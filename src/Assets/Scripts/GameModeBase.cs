@@ -3454,12 +3454,12 @@ public class GameModeBase : MonoBehaviour {
 
         hud.AddRankIncrease(info);
 
-        AnalyticEvent an_event_2 = new AnalyticEvent("Progress");
-        an_event_2.AddString("ProgressionType", "Rank");
-        an_event_2.AddString("ProgressionSubType", "Not Applicable");
-        an_event_2.AddInt("ProgressAchieved", (int)info.rank);
-        Global.AddCommonSegmentationParameters(an_event_2);
-        an_event_2.Send();
+        AnalyticEvent rank_event = new AnalyticEvent("Progress");
+        rank_event.AddString("ProgressionType", "Rank");
+        rank_event.AddString("ProgressionSubType", "Not Applicable");
+        rank_event.AddInt("ProgressAchieved", (int)info.rank);
+        Global.AddCommonSegmentationParameters(rank_event);
+        rank_event.Send();
     }
 
     // INIT FUNCTIONS
