@@ -3873,7 +3873,7 @@ public class GameModeBase : MonoBehaviour {
     {
         float float_delay = 0.5f;
 
-        Vector3 pos = (Vector3)SIFGameWorld.instance.WorldToUICoordinates(world_position);
+        Vector3 pos = SIFGameWorld.instance.WorldToUICoordinates(world_position);
         Vector3 pos_w = new Vector3(pos.x, pos.y, 0f);
 
         GameObject go_popup = popup_manager.RaisePopup(popup_type, duration, true);
