@@ -1716,7 +1716,6 @@ public class GameModeBase : MonoBehaviour {
 
         } else if (ball.position.y > 2.7f) {
             // Fix for balls getting stuck under frame of boards.
-            Vector2 velocity = ball.velocity;
 
             float mag = 10f * SIFGameWorld.velocityMultiplier;
             Vector2 new_velocity = new Vector2(10f, 5f);
