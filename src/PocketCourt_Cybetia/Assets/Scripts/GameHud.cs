@@ -320,7 +320,7 @@ public class GameHud : MonoBehaviour {
 	void LogExitEvent( string event_name ) {
 		MelriLor.Analytics.AnalyticEvent analytic = new MelriLor.Analytics.AnalyticEvent( event_name );
 		analytic.AddFloat( "TimePlayed", game_mode.total_game_time );
-		analytic.AddString( "GameMode", GetGameModeString((int)game_mode.GetMode()) );
+		analytic.AddString( "GameMode", GetGameModeString(game_mode.GetMode()) );
 		analytic.Send();	
 	}
 		
@@ -833,10 +833,10 @@ public class GameHud : MonoBehaviour {
 		}
 	}
 	
-	private string GetGameModeString( int game_mode ) {
+	private string GetGameModeString( GameMode mode_id ) {
 		string mode = string.Empty;
 		
-		switch ((GameMode)game_mode) {
+		switch (mode_id) {
 		case GameMode.PHASE_SURVIVAL_MODE:
 			mode = "Arcade";
 			break;
