@@ -804,7 +804,7 @@ public class GameHud : MonoBehaviour {
 	public void ShowOvertimeMessage( OvertimeTier level, float delay ) {
 		float lingerDuration = 1f;
 		
-		overtime_description.gameObject.SetActive(true);
+		overtime_description.SetActive(true);
 		Text overtime_text = overtime_description.GetComponent<Text>();
 		if (level != OvertimeTier.NONE) {
 			overtime_text.text = Localization.Instance.Translate( OVERTIME_STRINGS[(int)level] );
@@ -916,7 +916,7 @@ public class GameHud : MonoBehaviour {
 		mascot_description.gameObject.SetActive(false);
 		mode_description.gameObject.SetActive(false);
 		SetMascotCountdownVisible( false );
-		overtime_popup.gameObject.SetActive(false);
+		overtime_popup.SetActive(false);
 		
 		SetCrownsVisible( false );
 		coin_doubler_text.gameObject.SetActive(false);
