@@ -42,10 +42,10 @@ public class GenericConfirmationMenu : MonoBehaviour {
 	public void ShowMenu(string confirmationText, string descriptionText)
 	{
 		confirmationButton.onClick.RemoveAllListeners();
-		confirmationButton.onClick.AddListener(new UnityEngine.Events.UnityAction(ConfirmationPressed));
+		confirmationButton.onClick.AddListener(ConfirmationPressed);
 
 		closeButton.onClick.RemoveAllListeners();
-		closeButton.onClick.AddListener(new UnityEngine.Events.UnityAction(ClosePressed));
+		closeButton.onClick.AddListener(ClosePressed);
 
 		confirmationButtonText.text = confirmationText;
 		description.text = descriptionText;
