@@ -871,13 +871,13 @@ public class ResultsScreen : MonoBehaviour {
 
 		bonus_root.SetActive(true);
 		bonus_root.SetGraphicAlpha(0.0f);
-		GameObject text_root = bonus_root.transform.GetChild(1).gameObject;
-		text_root.SetActive(true);
+		GameObject image_root = bonus_root.transform.GetChild((int)BONUS.BONUS_IMAGE).gameObject;
+		image_root.SetActive(true);
 
 		//Pop the root in
 		Vector3 end_scale = new Vector3(1.05f, 1.05f, 1.0f);
 
-		UIRotateFunctor functor1 = UIBaseFunctor.CreateFunctor<UIRotateFunctor>(bonus_root.transform.GetChild(0).gameObject, GLOW_ROTATE_SPEED, 0.0f, UIFunctorLoopType.FUNCLOOP_NONE);
+		UIRotateFunctor functor1 = UIBaseFunctor.CreateFunctor<UIRotateFunctor>(bonus_root.transform.GetChild((int)BONUS.BONUS_GLOW).gameObject, GLOW_ROTATE_SPEED, 0.0f, UIFunctorLoopType.FUNCLOOP_NONE);
 
 		PopObject(bonus_root, Vector3.one, end_scale, transition_duration, delay+0.1f);
 
@@ -885,7 +885,7 @@ public class ResultsScreen : MonoBehaviour {
 		functor.final_alpha = 1.0f;
 		functor.recurse = true;
 
-		Text bonus_text = bonus_root.transform.GetChild(3).gameObject.GetComponent<Text>();
+		Text bonus_text = bonus_root.transform.GetChild((int)BONUS.BONUS_VALUE).gameObject.GetComponent<Text>();
 		bonus_text.transform.localPosition = Vector3.zero;
 		bonus_text.text = "" + bonus.amount;
 		float time_to_origin = 0.4f;
@@ -894,7 +894,7 @@ public class ResultsScreen : MonoBehaviour {
 		
 		SwoopAndFade(bonus_text.gameObject, target_position, origin_offset, time_to_origin, (total_animation_time+delay+2.0f), time_to_fade);
 
-		Text bonus_text_name = bonus_root.transform.GetChild(2).gameObject.GetComponent<Text>();
+		Text bonus_text_name = bonus_root.transform.GetChild((int)BONUS.BONUS_NAME).gameObject.GetComponent<Text>();
 		bonus_text_name.text = bonus.name;
 
 
