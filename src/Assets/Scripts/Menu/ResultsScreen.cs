@@ -602,8 +602,8 @@ public class ResultsScreen : MonoBehaviour {
 		//Check if needs to play out the levelup ceremony
 		if (current_state == RESULTS_STATE.RESULTS_STATE_SCOREBOARD_RANK && transition_time > 1.0f) {
 			if (number_of_level_ups < rank_increases.Count || ranking_bar_progress < final_ranking_bar_progress) {
-				float old_time_1 = 0.3f;
-				ranking_bar_progress += delta_time*(old_time_1+0.2f*(final_ranking_bar_progress+ rank_increases.Count - initial_ranking_bar_progress));
+				float base_fill_rate = 0.3f;
+				ranking_bar_progress += delta_time*(base_fill_rate+0.2f*(final_ranking_bar_progress+ rank_increases.Count - initial_ranking_bar_progress));
 				if (ranking_bar_progress > 1.0f && number_of_level_ups < rank_increases.Count) {
 					//Set up the next iteration
 					ranking_bar_progress = -0.25f;
