@@ -14,7 +14,7 @@ public class UIBaseFunctor : MonoBehaviour
         funct.delay = delay;
         funct.loop = loop;
 
-        return (T)(funct as T);
+        return funct as T;
     }
 
     public static void RemoveAllFunctors(GameObject parent)
