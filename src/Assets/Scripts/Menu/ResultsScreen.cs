@@ -170,7 +170,7 @@ public class ResultsScreen : MonoBehaviour {
 	}
 
 	void SetKingImageByScore(int score, bool transition) {
-		for (int i = 0; i < 7; i++) {
+		for (int i = 0; i < (int)COMMENT_RANGE.COMMENT_RANGE_MAX; i++) {
 			if (mode.GetMode() == GameMode.PHASE_SUDDEN_DEATH_MODE) {
 				if (score*SUDDEN_DEATH_COMMENT_SCALAR < COMMENT_VALUE_MAP[i]) {
 					SetKingImage(COMMENT_KING_MAP[i], transition);
@@ -205,7 +205,7 @@ public class ResultsScreen : MonoBehaviour {
 			score *= SUDDEN_DEATH_COMMENT_SCALAR;
 		}
 
-		for (int i = 0; i < 7; i++) {
+		for (int i = 0; i < (int)COMMENT_RANGE.COMMENT_RANGE_MAX; i++) {
 			if (score < COMMENT_VALUE_MAP[i]) 
 			{
 				SetMessage(string.Format(COMMENT_SCORE_FORMAT, COMMENT_STRING_MAP[i], comment_id), pop_message);
