@@ -31,7 +31,7 @@ public class TutorialScreen : MonoBehaviour {
 		try_again.SetActive(false);
 		tap_to_continue.SetActive(false);
 
-	    for (int i = 0; i < 12; ++i)
+	    for (int i = 0; i < (int)Gesture.NUM_GESTURES; ++i)
 		{
 			tips[i] = tips_root.transform.GetChild(i+1).gameObject;
 			tips[i].SetActive(false);
@@ -77,7 +77,7 @@ public class TutorialScreen : MonoBehaviour {
 			scaleFunctor.final_scale = new Vector3(end_scale, end_scale, 1.0f);
 		}
 
-		for (int i = 0; i < 12; ++i)
+		for (int i = 0; i < (int)Gesture.NUM_GESTURES; ++i)
 		{
 			tips[i].SetActive(false);
 		}
