@@ -846,7 +846,7 @@ public class MainMenu : MonoBehaviour
 
 
 
-    public void OnSelect(int a_id, string a_type)
+    public void OnSelect(int a_index, string a_type)
     {
 
         Item itemToSelect = null;
@@ -856,7 +856,7 @@ public class MainMenu : MonoBehaviour
             case "env":
                 foreach (Item item in environmentItems)
                 {
-                    if (item.index == a_id)
+                    if (item.index == a_index)
                     {
                         itemToSelect = item;
                     }
@@ -873,7 +873,7 @@ public class MainMenu : MonoBehaviour
             case "bal":
                 foreach (Item item in ballItems)
                 {
-                    if (item.index == a_id)
+                    if (item.index == a_index)
                     {
                         itemToSelect = item;
                     }
@@ -891,7 +891,7 @@ public class MainMenu : MonoBehaviour
             case "mas":
                 foreach (Item item in mascotItems)
                 {
-                    if (item.index == a_id)
+                    if (item.index == a_index)
                     {
                         itemToSelect = item;
                     }
@@ -914,7 +914,7 @@ public class MainMenu : MonoBehaviour
 
                 foreach (Item item in extrasItems)
                 {
-                    if (item.index == a_id)
+                    if (item.index == a_index)
                     {
                         itemToSelect = item;
                     }
