@@ -12,9 +12,9 @@ public class UITextValueFunctor : UIBaseFunctor
     {
         label = GetComponent<Text>();
 
-        Int32 num;
-        Int32.TryParse(label.text, out num);
-        start_value = num;
+        Int32 parsed_value;
+        Int32.TryParse(label.text, out parsed_value);
+        start_value = parsed_value;
     }
 
     public override void SetFunction(float t)
