@@ -834,10 +834,8 @@ public class MainMenu : MonoBehaviour
             item.Id = select.id;
             item.index = index++;
 
-            bool display = false;
             item.SetTexture(select.id, select.type);
-            display = true;
-            instance.SetActive(display);
+            instance.SetActive(true);
             a_itemStorage.Add(item);
 
 
