@@ -759,12 +759,12 @@ public class MainMenu : MonoBehaviour
             yield break;
 
         FreeStoreThumbnails();
-        TextAsset thingTextAsset = Resources.Load<TextAsset>("Select.xml");
-        Byte[] thingBytes = thingTextAsset.bytes;
-        MemoryStream stream = new MemoryStream(thingBytes);
+        TextAsset selectTextAsset = Resources.Load<TextAsset>("Select.xml");
+        Byte[] selectBytes = selectTextAsset.bytes;
+        MemoryStream stream = new MemoryStream(selectBytes);
 
-        XmlSerializer thingSerializer = new XmlSerializer(typeof(SelectConfig));
-        selectConfig = thingSerializer.Deserialize(stream) as SelectConfig;
+        XmlSerializer selectSerializer = new XmlSerializer(typeof(SelectConfig));
+        selectConfig = selectSerializer.Deserialize(stream) as SelectConfig;
 
 
         InitializeSlider(ref environmentItems, ref selectConfig.courts, environmentMovable);
@@ -811,9 +811,9 @@ public class MainMenu : MonoBehaviour
         OnMascots();
         UpdateNewAffordableButtons();
 
-        thingSerializer = null;
+        selectSerializer = null;
         stream = null;
-        Resources.UnloadAsset(thingTextAsset);
+        Resources.UnloadAsset(selectTextAsset);
     }
 
     private void InitializeSlider(ref List<Item> a_itemStorage, ref List<Select> a_selections, GameObject movable)
