@@ -918,7 +918,6 @@ public class ResultsScreen : MonoBehaviour {
 	}
 	
 	private void SwoopAndFade(GameObject obj, Vector3 target_position, Vector3 offset, float duration, float delay, float alpha_duration) {
-		Vector3 final_position = target_position;
 
 		BBUISwoopFunctor swoop_functor = UIBaseFunctor.CreateFunctor<BBUISwoopFunctor>(obj, duration, delay, UIFunctorLoopType.FUNCLOOP_NONE);
 		swoop_functor.offset_position = obj.transform.position+offset;
