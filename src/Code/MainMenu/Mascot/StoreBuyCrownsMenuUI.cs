@@ -110,10 +110,10 @@ public class StoreBuyCrownsMenuUI : MonoBehaviour
 
 					if(price != 0)
 					{
-						int crownCountBonus = 0;
-						if(int.TryParse(crownCountRegularString, out crownCountBonus))
+						int crownCountRegular = 0;
+						if(int.TryParse(crownCountRegularString, out crownCountRegular))
 						{
-							float dealRatio = crownCountBonus/price;
+							float dealRatio = crownCountRegular/price;
 							if(dealRatio > highest)
 							{
 								highest = dealRatio;
