@@ -934,7 +934,7 @@ public class ResultsScreen : MonoBehaviour {
 		rankings_bar_fill.transform.localScale = new Vector3(value * cap_buffer, 1.0f, 0.0f);
 
 		if (value < 0.1f) {
-			rankings_bar_cap.transform.localScale = new Vector3(value*DEFAULT_TRANSITION_TIME, 1.0f, 0.0f);
+			rankings_bar_cap.transform.localScale = new Vector3(value*10.0f, 1.0f, 0.0f);
 		} else {
 			rankings_bar_cap.transform.localScale = new Vector3(1.0f, 1.0f, 0.0f);
 		}
