@@ -353,9 +353,9 @@ public class ResultsScreen : MonoBehaviour {
 			rank_alpha_functor.recurse = true;
 		}
 
-		float delay1 = 3.4f;
+		float title_change_base_delay = 3.4f;
 		num_bonuses = Mathf.Max (num_bonuses, 3);
-		float time_change_delay = 0.2f*num_bonuses + delay1;
+		float time_change_delay = 0.2f*num_bonuses + title_change_base_delay;
 		UICallbackFunctor score_title_functor = UIBaseFunctor.CreateFunctor<UICallbackFunctor>(score_title.gameObject, time_change_delay, 0.0f, UIFunctorLoopType.FUNCLOOP_NONE);
 		score_title_functor.SetOnEnd<Text>(SetScoreTitle, score_title);
 
