@@ -252,8 +252,8 @@ public class Localization
 
         Global.Log("Translation: Update to the S3 localization file triggered");
 
-        string cachePath = Global.GetS3Path();
-        string configUrl = cachePath + "/" + ConfigName + "?nocache=" + System.Guid.NewGuid().ToString("D");
+        string s3Path = Global.GetS3Path();
+        string configUrl = s3Path + "/" + ConfigName + "?nocache=" + System.Guid.NewGuid().ToString("D");
         Global.Log("Translation: Attempting to load the loc config from S3 at: " + configUrl);
         using (WWW www = new WWW(configUrl))
         {
@@ -290,22 +290,22 @@ public class Localization
                     yield break;
                 }
 
-                string cachePath2 = Global.GetCachePath();
+                string cachePath = Global.GetCachePath();
 
-                if (!Directory.Exists(cachePath2))
+                if (!Directory.Exists(cachePath))
                 {
-                    Global.Log("Translation: Creating Directory: " + cachePath2);
-                    Directory.CreateDirectory(cachePath2);
+                    Global.Log("Translation: Creating Directory: " + cachePath);
+                    Directory.CreateDirectory(cachePath);
                 }
                 try
                 {
-                    string cacheFilename = Path.Combine(cachePath2, ConfigName);
+                    string cacheFilename = Path.Combine(cachePath, ConfigName);
                     File.WriteAllText(cacheFilename, www.text);
                     Global.Log("Translation: Saved loc config into cache");
                 }
                 catch (DirectoryNotFoundException)
                 {
-                    Global.Log("Translation: Directory Not Found: " + cachePath2);
+                    Global.Log("Translation: Directory Not Found: " + cachePath);
                 }
             }
             else
