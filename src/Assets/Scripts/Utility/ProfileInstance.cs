@@ -367,9 +367,9 @@ public class ProfileInstance
             if (crowns_currency == value)
                 return;
 
-            int diff = crowns_currency;
-            CrownsEarned += Mathf.Max(0, value - diff);
-            CrownsSpent += Mathf.Abs(Mathf.Min(0, value - diff));
+            int previous = crowns_currency;
+            CrownsEarned += Mathf.Max(0, value - previous);
+            CrownsSpent += Mathf.Abs(Mathf.Min(0, value - previous));
             
             crowns_currency = value;
             SetDirty();
