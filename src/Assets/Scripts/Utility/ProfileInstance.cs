@@ -480,21 +480,21 @@ public class ProfileInstance
     void InitialiseRankLadder()
     {
         TextAsset textAsset = Resources.Load(PLAYER_RANK_FILE) as TextAsset;
-        string s = textAsset.text;
-        string[] j = s.Split('\n');        
-        int lineCount = j.Length;
+        string text = textAsset.text;
+        string[] lines = text.Split('\n');        
+        int lineCount = lines.Length;
         for (int i = 1; i < lineCount; i++)
         {
-            if (j[i] == string.Empty) continue;
+            if (lines[i] == string.Empty) continue;
 
-            string[] l = j[i].Split(',');
-            string name = l[0];
+            string[] fields = lines[i].Split(',');
+            string name = fields[0];
             int xp;
-            int.TryParse(l[1], out xp);
+            int.TryParse(fields[1], out xp);
             int crown_bonus;
-            int.TryParse(l[2], out crown_bonus);
+            int.TryParse(fields[2], out crown_bonus);
             int gestureInt;
-            int.TryParse(l[3], out gestureInt);
+            int.TryParse(fields[3], out gestureInt);
 
             RankUnlockInfo info = new RankUnlockInfo();
             info.required_xp = xp;
