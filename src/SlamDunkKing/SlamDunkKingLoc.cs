@@ -55,9 +55,9 @@ public class Localization
         if (!Global.GameState.localization_enabled)
             return;
 
-        Text[] gos = root.GetComponentsInChildren<Text>(true);
+        Text[] texts = root.GetComponentsInChildren<Text>(true);
 
-        foreach (Text t in gos)
+        foreach (Text t in texts)
         {
             if (loc.ContainsKey(t.text))
             {
