@@ -907,27 +907,27 @@ public class ProfileInstance
         }
     }
 
-    public bool HasPlayedGameMode(GameMode game_mode_index)
+    public bool HasPlayedGameMode(GameMode game_mode)
     {
 
-        if (game_mode_index == GameMode.PHASE_SUDDEN_DEATH_MODE)
+        if (game_mode == GameMode.PHASE_SUDDEN_DEATH_MODE)
         {
             return sudden_death_played;
         }
-        else if (game_mode_index == GameMode.PHASE_SURVIVAL_MODE)
+        else if (game_mode == GameMode.PHASE_SURVIVAL_MODE)
         {
             return survival_played;
         }
         return true;
     }
 
-    public void SetGameModePlayed(GameMode game_mode_index)
+    public void SetGameModePlayed(GameMode game_mode)
     {
-        if (game_mode_index == GameMode.PHASE_SUDDEN_DEATH_MODE)
+        if (game_mode == GameMode.PHASE_SUDDEN_DEATH_MODE)
         {
             sudden_death_played = true;
         }
-        else if (game_mode_index == GameMode.PHASE_SURVIVAL_MODE)
+        else if (game_mode == GameMode.PHASE_SURVIVAL_MODE)
         {
             survival_played = true;
         }
