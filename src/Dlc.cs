@@ -1258,13 +1258,13 @@ internal static class Dlc
 
     public static string[] GetBundleIDs()
     {
-        List<string> retArray = new List<string>();
-        foreach (var bundleIDs in _loadedVersions)
+        List<string> ids = new List<string>();
+        foreach (var loadedVersion in _loadedVersions)
         {
-            retArray.Add(bundleIDs.Key);
+            ids.Add(loadedVersion.Key);
         }
 
-        return retArray.ToArray();
+        return ids.ToArray();
     }
 
     private static void SetLoadingState(DlcPack pack)
