@@ -140,29 +140,29 @@ public class Localization
 
             string key = sceneNode.GetAttributeString("key");
 
-            string loc = string.Empty;
+            string translation = string.Empty;
 
 
             if (sceneNode.Attributes[deviceLanguage] != null)
             {
-                loc = sceneNode.GetAttributeString(deviceLanguage);
+                translation = sceneNode.GetAttributeString(deviceLanguage);
             }
 
             if (sceneNode.Attributes["a_"+deviceLanguage] != null)
             {
-                loc = sceneNode.GetAttributeString("a_" + deviceLanguage);
+                translation = sceneNode.GetAttributeString("a_" + deviceLanguage);
                 Global.Log("Translation: Android loc node found");
             }
 
             key = key.Replace("\\n", "\n");
             key = key.Replace("\\r", "\r");
-            loc = loc.Replace("\\n", "\n");
-            loc = loc.Replace("\\r", "\r");
+            translation = translation.Replace("\\n", "\n");
+            translation = translation.Replace("\\r", "\r");
 
-            if (loc != string.Empty)
+            if (translation != string.Empty)
             {
                 if (this.loc.ContainsKey(key)) this.loc.Remove(key);
-                this.loc.Add(key, loc);
+                this.loc.Add(key, translation);
             }
 
         }
