@@ -129,28 +129,28 @@ public class Localization
         Global.Log("Translation: Language set to " + deviceLanguage);
 
 
-        XmlNodeList sceneNodes = node.SelectNodes("loc");
+        XmlNodeList locNodes = node.SelectNodes("loc");
 
-        foreach (XmlNode sceneNode in sceneNodes)
+        foreach (XmlNode locNode in locNodes)
         {
-            if (sceneNode.Attributes["key"] == null)
+            if (locNode.Attributes["key"] == null)
             {
                 continue;
             }
 
-            string key = sceneNode.GetAttributeString("key");
+            string key = locNode.GetAttributeString("key");
 
             string translation = string.Empty;
 
 
-            if (sceneNode.Attributes[deviceLanguage] != null)
+            if (locNode.Attributes[deviceLanguage] != null)
             {
-                translation = sceneNode.GetAttributeString(deviceLanguage);
+                translation = locNode.GetAttributeString(deviceLanguage);
             }
 
-            if (sceneNode.Attributes["a_"+deviceLanguage] != null)
+            if (locNode.Attributes["a_"+deviceLanguage] != null)
             {
-                translation = sceneNode.GetAttributeString("a_" + deviceLanguage);
+                translation = locNode.GetAttributeString("a_" + deviceLanguage);
                 Global.Log("Translation: Android loc node found");
             }
 
