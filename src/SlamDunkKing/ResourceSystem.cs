@@ -243,21 +243,21 @@ public class ResourceSystem : MonoBehaviour
         byte[] fileData = bytes;
         if (bytes == null)
         {
-            bool falied = false;
+            bool failed = false;
             try
             {
                 fileData = File.ReadAllBytes(a_filePath);
             }
             catch
             {
-                falied = true;
+                failed = true;
             }
             if (fileData == null)
             {
-                falied = true;
+                failed = true;
             }
 
-            if (falied)
+            if (failed)
             {
                 a_res = null;
                 return false;
