@@ -64,8 +64,7 @@ public class ResourceSystem : MonoBehaviour
     {
         Res res = null;
 
-        bool retOk = LoadTexture(a_group, a_filePath, out res, "UI/Unlit/Detail", a_reuse, a_flags, a_bytes);
-        if (!retOk)
+        if (!LoadTexture(a_group, a_filePath, out res, "UI/Unlit/Detail", a_reuse, a_flags, a_bytes))
         {
             yield break;
         }
