@@ -759,8 +759,7 @@ public class ProfileInstance
         int len = MascotFactory.NUM_MASCOTS;
         for (int i = 0; i < len; i++)
         {
-            bool used = mascot_power_used[i];
-            if (used)
+            if (mascot_power_used[i])
                 return true;
         }
         return false;
@@ -816,14 +815,12 @@ public class ProfileInstance
     public int GetDateAsInt()
     {
         DateTime today = DateTime.Today;
-        int dateInt = (today.Year << 16) + (today.Month << 8) + today.Day;
-        return dateInt;
+        return (today.Year << 16) + (today.Month << 8) + today.Day;
     }
 
     public DateTime GetDateFromInt(int intDate)
     {
-        DateTime date = new DateTime(intDate >> 16, (intDate & 0xFF00) >> 8, (intDate & 0xFF));
-        return date;
+        return new DateTime(intDate >> 16, (intDate & 0xFF00) >> 8, (intDate & 0xFF));
     }
 
     bool IsNextDay(DateTime day1, DateTime day2)
@@ -1207,8 +1204,7 @@ public class ProfileInstance
             GPGSFirstPrompt = true;
             GPGSSignInAccepted = false;
 
-            DateTime timeNow = DateTime.Now;
-            FirstTimePlayed = string.Format("{0:yyyy-MM-dd HH:mm:ss}", timeNow);
+            FirstTimePlayed = string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);
 
             profileHasLoaded = true;
             Save(true, false);
