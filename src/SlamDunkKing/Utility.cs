@@ -82,9 +82,8 @@ public class Utility : MonoBehaviour
 
         System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create();
         byte[] hash = md5.ComputeHash(System.Text.Encoding.Default.GetBytes(a_value));
-        System.Guid result = new System.Guid(hash);
 
-        return result;
+        return new System.Guid(hash);
     }
 
     public string Base64Encode(string plainText)
@@ -109,8 +108,7 @@ public class Utility : MonoBehaviour
         }
 
         System.Guid guid = new System.Guid(bytes);
-        string rtn = guid.ToString();
-        return rtn;
+        return guid.ToString();
     }
 
     public int[] GuidToInts(string a_guid)
