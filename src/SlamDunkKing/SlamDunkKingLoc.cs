@@ -90,8 +90,7 @@ public class Localization
         {            
             try
             {
-                float newVersion = node.GetAttributeFloat("version");
-                Profile.CurrentLocLocalVer = newVersion;
+                Profile.CurrentLocLocalVer = node.GetAttributeFloat("version");
             }
             catch { }
         }
