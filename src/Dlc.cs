@@ -1202,8 +1202,7 @@ internal static class Dlc
         }
         else
         {
-            int loadedVersion = _loadedVersions[packId];
-            return loadedVersion == version;
+            return _loadedVersions[packId] == version;
         }
     }
 
