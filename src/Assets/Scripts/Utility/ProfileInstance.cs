@@ -1341,15 +1341,15 @@ public class ProfileInstance
         ads_disabled = a_reader.ReadBoolean();
         coin_doubler = a_reader.ReadBoolean();
         overtime_played = a_reader.ReadBoolean();
-        int num = a_reader.ReadInt32();
-        mascot_power_used = new bool[Math.Max(num, MascotFactory.NUM_MASCOTS)];
-        for (int i = 0; i < num; i++)
+        int count = a_reader.ReadInt32();
+        mascot_power_used = new bool[Math.Max(count, MascotFactory.NUM_MASCOTS)];
+        for (int i = 0; i < count; i++)
         {
             mascot_power_used[i] = a_reader.ReadBoolean();
         }
-        num = a_reader.ReadInt32();
-        mascot_uses = new int[Math.Max(num, MascotFactory.NUM_MASCOTS)];
-        for (int i = 0; i < num; i++)
+        count = a_reader.ReadInt32();
+        mascot_uses = new int[Math.Max(count, MascotFactory.NUM_MASCOTS)];
+        for (int i = 0; i < count; i++)
         {
             mascot_uses[i] = a_reader.ReadInt32();
         }
@@ -1377,42 +1377,42 @@ public class ProfileInstance
         mascot = a_reader.ReadString();
         environment = a_reader.ReadString();
         ball = a_reader.ReadString();
-        num = a_reader.ReadInt32();
-        highScores = new int[Math.Max(num, 3)];
-        for (int i = 0; i < num; i++)
+        count = a_reader.ReadInt32();
+        highScores = new int[Math.Max(count, 3)];
+        for (int i = 0; i < count; i++)
         {
             highScores[i] = a_reader.ReadInt32();
         }
         openFeintProfileMigrated = a_reader.ReadBoolean();
-        num = a_reader.ReadInt32();
+        count = a_reader.ReadInt32();
         items.Clear();
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < count; i++)
         {
             CreateItem(a_reader.ReadString(), a_reader.ReadInt32());
         }
         total_xp = a_reader.ReadInt32();
         current_rank = (Rank)(a_reader.ReadInt32());
-        num = a_reader.ReadInt32();
-        gesture_counts = new int[Math.Max(num, (int)Gesture.NUM_GESTURES)];
-        for (int i = 0; i < num; i++)
+        count = a_reader.ReadInt32();
+        gesture_counts = new int[Math.Max(count, (int)Gesture.NUM_GESTURES)];
+        for (int i = 0; i < count; i++)
         {
             gesture_counts[i] = a_reader.ReadInt32();
         }
-        num = a_reader.ReadInt32();
-        new_tutorials = new bool[Math.Max(num, (int)Gesture.NUM_GESTURES)];
-        for (int i = 0; i < num; i++)
+        count = a_reader.ReadInt32();
+        new_tutorials = new bool[Math.Max(count, (int)Gesture.NUM_GESTURES)];
+        for (int i = 0; i < count; i++)
         {
             new_tutorials[i] = a_reader.ReadBoolean();
         }
-        num = a_reader.ReadInt32();
-        unlocked_tutorials = new bool[Math.Max(num, (int)Gesture.NUM_GESTURES)];
-        for (int i = 0; i < num; i++)
+        count = a_reader.ReadInt32();
+        unlocked_tutorials = new bool[Math.Max(count, (int)Gesture.NUM_GESTURES)];
+        for (int i = 0; i < count; i++)
         {
             unlocked_tutorials[i] = a_reader.ReadBoolean();
         }
-        num = a_reader.ReadInt32();
-        new_category_content = new bool[Math.Max(num, 4)];
-        for (int i = 0; i < num; i++)
+        count = a_reader.ReadInt32();
+        new_category_content = new bool[Math.Max(count, 4)];
+        for (int i = 0; i < count; i++)
         {
             new_category_content[i] = a_reader.ReadBoolean();
         }
