@@ -98,8 +98,8 @@ public static class Program
         int dot = words[1].LastIndexOf('.');
         Type type = typeof(GameScenes).Assembly.GetType(words[1].Substring(0, dot));
         MethodInfo method = type.GetMethods().First(m => m.Name == words[1].Substring(dot + 1) && m.GetParameters().Length == words.Length - 2);
-        object target = typeof(Engine).GetMethod("FindLive").MakeGenericMethod(type).Invoke(null, null);
-        object component = ((System.Collections.IEnumerable)target).Cast<object>().FirstOrDefault();
+        object live = typeof(Engine).GetMethod("FindLive").MakeGenericMethod(type).Invoke(null, null);
+        object component = ((System.Collections.IEnumerable)live).Cast<object>().FirstOrDefault();
         if (component == null) { Console.WriteLine("no live " + type.Name); return; }
         object[] values = method.GetParameters().Select((p, i) => p.ParameterType.IsEnum
             ? Enum.Parse(p.ParameterType, words[i + 2])
