@@ -71,7 +71,6 @@ namespace UnityEngine
 
         // Live components of type T: on objects active in the hierarchy, enabled, not destroyed.
         public static IEnumerable<T> FindLive<T>() => components.Where(c => c.Live).OfType<T>().ToArray();
-        internal static IEnumerable<T> Live<T>() => FindLive<T>();
 
         // Calls a message on every live component of go.
         internal static void Send(GameObject go, string message, object arg)

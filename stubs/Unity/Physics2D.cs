@@ -25,7 +25,7 @@ namespace UnityEngine
         public static bool Simulate(float step)
         {
             if (step <= 0f) return false;
-            foreach (var body in Engine.Live<Rigidbody2D>().ToList())
+            foreach (var body in Engine.FindLive<Rigidbody2D>().ToList())
             {
                 if (!body.isKinematic)
                     body.velocity += (gravity * body.gravityScale + body.force * (1f / body.mass)) * step;
@@ -39,7 +39,7 @@ namespace UnityEngine
 
         static void Contacts()
         {
-            var all = Engine.Live<Collider2D>().ToList();
+            var all = Engine.FindLive<Collider2D>().ToList();
             var now = new HashSet<(Collider2D, Collider2D)>();
             var begun = new List<(Collider2D a, Collider2D b)>();
             for (int i = 0; i < all.Count; i++)
@@ -92,7 +92,7 @@ namespace UnityEngine
             direction = direction.normalized;
             float step = Mathf.Max(radius * 0.5f, 0.001f);
             var hits = new List<RaycastHit2D>();
-            foreach (var c in Engine.Live<Collider2D>())
+            foreach (var c in Engine.FindLive<Collider2D>())
                 for (float s = 0f; ; s += step)
                 {
                     float d = Mathf.Min(s, distance);
