@@ -49,7 +49,7 @@ namespace UnityEngine
             map[src] = dst;
             map[src.transform] = dst.transform;
             Transform st = src.transform, dt = dst.transform;
-            dt.lp = st.lp; dt.lr = st.lr; dt.ls = st.ls;
+            dt.localPosition_ = st.localPosition_; dt.localRotation_ = st.localRotation_; dt.localScale_ = st.localScale_;
             if (parent != null) { dt.parent_ = parent; parent.children.Add(dt); }
             foreach (var c in src.components)
                 if (!(c is Transform)) map[c] = dst.Attach((Component)Activator.CreateInstance(c.GetType(), true), false);

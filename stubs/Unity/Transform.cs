@@ -6,41 +6,41 @@ namespace UnityEngine
 {
     public class Transform : Component, IEnumerable
     {
-        internal Vector3 lp = Vector3.zero, ls = Vector3.one;
-        internal Quaternion lr = Quaternion.identity;
+        internal Vector3 localPosition_ = Vector3.zero, localScale_ = Vector3.one;
+        internal Quaternion localRotation_ = Quaternion.identity;
         internal Transform parent_;
         internal List<Transform> children = new List<Transform>();
 
         internal Transform() { }
 
         public Transform parent { get => parent_; set => SetParent(value); }
-        public Vector3 localPosition { get => lp; set => lp = value; }
-        public Quaternion localRotation { get => lr; set => lr = value; }
-        public Vector3 localScale { get => ls; set => ls = value; }
-        public Vector3 localEulerAngles { get => lr.eulerAngles; set => lr = Quaternion.Euler(value); }
+        public Vector3 localPosition { get => localPosition_; set => localPosition_ = value; }
+        public Quaternion localRotation { get => localRotation_; set => localRotation_ = value; }
+        public Vector3 localScale { get => localScale_; set => localScale_ = value; }
+        public Vector3 localEulerAngles { get => localRotation_.eulerAngles; set => localRotation_ = Quaternion.Euler(value); }
         public Vector3 position
         {
-            get => parent_ == null ? lp : parent_.TransformPoint(lp);
-            set => lp = parent_ == null ? value : parent_.InverseTransformPoint(value);
+            get => parent_ == null ? localPosition_ : parent_.TransformPoint(localPosition_);
+            set => localPosition_ = parent_ == null ? value : parent_.InverseTransformPoint(value);
         }
         public Quaternion rotation
         {
-            get => parent_ == null ? lr : parent_.rotation * lr;
-            set => lr = parent_ == null ? value : Quaternion.Inverse(parent_.rotation) * value;
+            get => parent_ == null ? localRotation_ : parent_.rotation * localRotation_;
+            set => localRotation_ = parent_ == null ? value : Quaternion.Inverse(parent_.rotation) * value;
         }
         public Vector3 forward => rotation * Vector3.forward;
-        Vector3 lossyScale => parent_ == null ? ls : Vector3.Scale(parent_.lossyScale, ls);
+        Vector3 lossyScale => parent_ == null ? localScale_ : Vector3.Scale(parent_.lossyScale, localScale_);
 
         public Vector3 TransformPoint(Vector3 p)
         {
-            var q = lp + lr * Vector3.Scale(ls, p);
+            var q = localPosition_ + localRotation_ * Vector3.Scale(localScale_, p);
             return parent_ == null ? q : parent_.TransformPoint(q);
         }
 
         public Vector3 InverseTransformPoint(Vector3 p)
         {
-            var q = Quaternion.Inverse(lr) * ((parent_ == null ? p : parent_.InverseTransformPoint(p)) - lp);
-            return new Vector3(Div(q.x, ls.x), Div(q.y, ls.y), Div(q.z, ls.z));
+            var q = Quaternion.Inverse(localRotation_) * ((parent_ == null ? p : parent_.InverseTransformPoint(p)) - localPosition_);
+            return new Vector3(Div(q.x, localScale_.x), Div(q.y, localScale_.y), Div(q.z, localScale_.z));
         }
 
         static float Div(float a, float b) => b == 0 ? 0 : a / b;
@@ -63,7 +63,7 @@ namespace UnityEngine
                 position = pos;
                 rotation = rot;
                 var ps = p == null ? Vector3.one : p.lossyScale;
-                ls = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
+                localScale_ = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
             }
             if (was != gameObject.activeInHierarchy) Engine.Activate(gameObject, !was);
         }
@@ -93,7 +93,7 @@ namespace UnityEngine
         // Hands this transform's place in the tree to a replacement (AddComponent<RectTransform>).
         internal void MoveTo(Transform r)
         {
-            r.lp = lp; r.lr = lr; r.ls = ls; r.parent_ = parent_; r.children = children;
+            r.localPosition_ = localPosition_; r.localRotation_ = localRotation_; r.localScale_ = localScale_; r.parent_ = parent_; r.children = children;
             if (parent_ != null) parent_.children[parent_.children.IndexOf(this)] = r;
             foreach (var c in children) c.parent_ = r;
             children = new List<Transform>();
