@@ -46,19 +46,19 @@ public static class Program
 
     static void Run(string[] words)
     {
-        float F(int i) => float.Parse(words[i], System.Globalization.CultureInfo.InvariantCulture);
+        float Number(int i) => float.Parse(words[i], System.Globalization.CultureInfo.InvariantCulture);
         switch (words[0])
         {
-            case "wait": Wait(F(1)); break;
+            case "wait": Wait(Number(1)); break;
             case "touch":
-                Input.SetMousePosition(new Vector3(F(1), F(2), 0f));
+                Input.SetMousePosition(new Vector3(Number(1), Number(2), 0f));
                 Input.SetMouseButton(0, true);
                 Wait(Step);
                 break;
             case "drag":
                 // moves the held touch in a straight line to the point, over the given seconds (0.2 by default)
-                Vector3 from = Input.mousePosition, to = new Vector3(F(1), F(2), 0f);
-                int frames = Math.Max(1, (int)((words.Length > 3 ? F(3) : 0.2f) / Step));
+                Vector3 from = Input.mousePosition, to = new Vector3(Number(1), Number(2), 0f);
+                int frames = Math.Max(1, (int)((words.Length > 3 ? Number(3) : 0.2f) / Step));
                 for (int i = 1; i <= frames; i++)
                 {
                     Input.SetMousePosition(from + (to - from) * ((float)i / frames));
