@@ -82,18 +82,18 @@ namespace UnityEngine
         public bool LoadImage(byte[] data, bool markNonReadable)
         {
             if (data == null) return false;
-            int Be(int at) => data[at] << 8 | data[at + 1];
+            int BigEndian16(int at) => data[at] << 8 | data[at + 1];
             if (data.Length >= 24 && data[0] == 0x89 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G')
             {
-                Resize(Be(16) << 16 | Be(18), Be(20) << 16 | Be(22));
+                Resize(BigEndian16(16) << 16 | BigEndian16(18), BigEndian16(20) << 16 | BigEndian16(22));
                 return true;
             }
-            for (int i = 2; data.Length > 1 && data[0] == 0xFF && data[1] == 0xD8 && i + 9 < data.Length && data[i] == 0xFF; i += 2 + Be(i + 2))
+            for (int i = 2; data.Length > 1 && data[0] == 0xFF && data[1] == 0xD8 && i + 9 < data.Length && data[i] == 0xFF; i += 2 + BigEndian16(i + 2))
             {
                 byte m = data[i + 1];
                 if (m >= 0xC0 && m <= 0xCF && m != 0xC4 && m != 0xC8 && m != 0xCC)
                 {
-                    Resize(Be(i + 7), Be(i + 5));
+                    Resize(BigEndian16(i + 7), BigEndian16(i + 5));
                     return true;
                 }
             }
