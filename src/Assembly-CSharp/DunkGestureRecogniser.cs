@@ -28,7 +28,7 @@ public class DunkGestureRecogniser : MonoBehaviour
 
 	public int MatchGestures(List<Vector2> points)
 	{
-		this.arc_extractor.ExtractSegments(points, 1.4765486f);
+		this.arc_extractor.ExtractSegments(points, SEGMENT_ANGLE_THRESHOLD);
 		int numSegments = this.arc_extractor.GetNumSegments();
 		using (List<DunkGesture>.Enumerator enumerator = this.prioritisedList.GetEnumerator())
 		{
