@@ -34,68 +34,68 @@ public class TrailComponent : MonoBehaviour
 		{
 			return;
 		}
-		float num = 0f;
-		int num2 = Mathf.Min(this.length, this.nodes.Count);
-		for (int i = 0; i < num2 - 1; i++)
+		float trailLength = 0f;
+		int nodeCount = Mathf.Min(this.length, this.nodes.Count);
+		for (int i = 0; i < nodeCount - 1; i++)
 		{
-			int num3 = this.nodes.Count - 1 - i;
-			if (num3 != 0)
+			int nodeIndex = this.nodes.Count - 1 - i;
+			if (nodeIndex != 0)
 			{
-				Vector3 pos = this.nodes[num3 - 1].pos;
-				num += (pos - this.nodes[num3].pos).magnitude;
+				Vector3 prevPos = this.nodes[nodeIndex - 1].pos;
+				trailLength += (prevPos - this.nodes[nodeIndex].pos).magnitude;
 			}
 		}
-		int num4 = 2 * num2;
-		int num5 = 6 * (num2 - 1);
-		Vector3[] array = new Vector3[num4];
-		Vector2[] array2 = new Vector2[num4];
-		int[] array3 = new int[num5];
-		int num6 = 0;
+		int vertexCount = 2 * nodeCount;
+		int indexCount = 6 * (nodeCount - 1);
+		Vector3[] vertices = new Vector3[vertexCount];
+		Vector2[] uvs = new Vector2[vertexCount];
+		int[] triangles = new int[indexCount];
+		int vertex = 0;
 		Vector3 forward = SIFGameWorld.instance.gameCamera.transform.forward;
-		Vector3 vector = Vector3.up;
-		float num7 = 1f;
-		float num8 = 0f;
-		for (int j = 0; j < num2; j++)
+		Vector3 side = Vector3.up;
+		float taper = 1f;
+		float distance = 0f;
+		for (int j = 0; j < nodeCount; j++)
 		{
-			int num9 = this.nodes.Count - 1 - j;
-			if (num > float.Epsilon)
+			int nodeIndex = this.nodes.Count - 1 - j;
+			if (trailLength > float.Epsilon)
 			{
-				num7 = Mathf.Max(0f, 1f - num8 / num);
+				taper = Mathf.Max(0f, 1f - distance / trailLength);
 			}
-			Vector3 pos2 = this.nodes[num9].pos;
-			if (num9 != 0)
+			Vector3 nodePos = this.nodes[nodeIndex].pos;
+			if (nodeIndex != 0)
 			{
-				Vector3 vector2 = this.nodes[num9 - 1].pos - pos2;
-				float magnitude = vector2.magnitude;
+				Vector3 toPrev = this.nodes[nodeIndex - 1].pos - nodePos;
+				float magnitude = toPrev.magnitude;
 				if (magnitude > 1E-05f)
 				{
-					vector2.Normalize();
-					vector = Vector3.Cross(forward, vector2);
+					toPrev.Normalize();
+					side = Vector3.Cross(forward, toPrev);
 				}
-				num8 += magnitude;
+				distance += magnitude;
 			}
-			array[num6] = pos2 + vector * this.width * num7;
-			array2[num6++] = new Vector2(1f - num7, 0f);
-			array[num6] = pos2 - vector * this.width * num7;
-			array2[num6++] = new Vector2(1f - num7, 1f);
+			vertices[vertex] = nodePos + side * this.width * taper;
+			uvs[vertex++] = new Vector2(1f - taper, 0f);
+			vertices[vertex] = nodePos - side * this.width * taper;
+			uvs[vertex++] = new Vector2(1f - taper, 1f);
 		}
-		int num10 = 0;
-		for (int k = 0; k < num2 - 1; k++)
+		int index = 0;
+		for (int k = 0; k < nodeCount - 1; k++)
 		{
-			array3[num10++] = k * 2;
-			array3[num10++] = k * 2 + 2;
-			array3[num10++] = k * 2 + 1;
-			array3[num10++] = k * 2 + 2;
-			array3[num10++] = k * 2 + 3;
-			array3[num10++] = k * 2 + 1;
+			triangles[index++] = k * 2;
+			triangles[index++] = k * 2 + 2;
+			triangles[index++] = k * 2 + 1;
+			triangles[index++] = k * 2 + 2;
+			triangles[index++] = k * 2 + 3;
+			triangles[index++] = k * 2 + 1;
 		}
-		for (int l = 0; l < num4; l++)
+		for (int l = 0; l < vertexCount; l++)
 		{
-			array[l] = base.transform.InverseTransformPoint(array[l]);
+			vertices[l] = base.transform.InverseTransformPoint(vertices[l]);
 		}
-		_mesh.vertices = array;
-		_mesh.uv = array2;
-		_mesh.triangles = array3;
+		_mesh.vertices = vertices;
+		_mesh.uv = uvs;
+		_mesh.triangles = triangles;
 	}
 
 	public float width = 0.12f;
