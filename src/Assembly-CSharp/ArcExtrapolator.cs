@@ -14,18 +14,18 @@ public class ArcExtrapolator
 		this.ResetSegment(arcSegment);
 		for (int i = 2; i < count; i++)
 		{
-			Vector2 a = this.points[i - 2];
-			Vector2 b = this.points[i - 1];
-			Vector2 b2 = this.points[i];
-			Vector2 vector = b - a;
-			Vector2 vector2 = b2 - b;
-			float num = Mathf.Atan2(vector.x * vector2.y - vector.y * vector2.x, vector.x * vector2.x + vector.y * vector2.y);
-			bool flag = false;
-			if (Mathf.Abs(num) > segment_angle_threshold)
+			Vector2 prev_point = this.points[i - 2];
+			Vector2 point = this.points[i - 1];
+			Vector2 next_point = this.points[i];
+			Vector2 in_dir = point - prev_point;
+			Vector2 out_dir = next_point - point;
+			float turn_angle = Mathf.Atan2(in_dir.x * out_dir.y - in_dir.y * out_dir.x, in_dir.x * out_dir.x + in_dir.y * out_dir.y);
+			bool new_segment = false;
+			if (Mathf.Abs(turn_angle) > segment_angle_threshold)
 			{
-				flag = true;
+				new_segment = true;
 			}
-			if (flag)
+			if (new_segment)
 			{
 				if (arcSegment.arc_angle != 0f)
 				{
@@ -36,8 +36,8 @@ public class ArcExtrapolator
 			}
 			else
 			{
-				arcSegment.points.Add(b);
-				arcSegment.arc_angle += num;
+				arcSegment.points.Add(point);
+				arcSegment.arc_angle += turn_angle;
 			}
 		}
 		if (arcSegment.arc_angle != 0f)
@@ -49,19 +49,19 @@ public class ArcExtrapolator
 	public void RemoveSmallSegments(List<Vector2> points)
 	{
 		int count = points.Count;
-		int num = 1;
-		while (num < count)
+		int i = 1;
+		while (i < count)
 		{
-			Vector2 v = points[num - 1];
-			Vector2 v2 = points[num];
-			if ((v2 - v).SqrMagnitude() < SMALL_SEGMENT_THRESHOLD)
+			Vector2 prev_point = points[i - 1];
+			Vector2 point = points[i];
+			if ((point - prev_point).SqrMagnitude() < SMALL_SEGMENT_THRESHOLD)
 			{
-				points.RemoveAt(num);
+				points.RemoveAt(i);
 				count--;
 			}
 			else
 			{
-				num++;
+				i++;
 			}
 		}
 	}
