@@ -35,20 +35,14 @@ public class GestureChain
 		}
 		else
 		{
-			Dictionary<Gesture, int> dictionary = this.gesture_counts;
-			Gesture key = gesture;
-			int num = dictionary[key];
-			dictionary[key] = num + 1;
+			this.gesture_counts[gesture]++;
 		}
 		if (!this.ball_counts.ContainsKey(ball))
 		{
 			this.ball_counts[ball] = 1;
 			return;
 		}
-		Dictionary<GameObject, int> dictionary2 = this.ball_counts;
-		GameObject key2 = ball;
-		int num2 = dictionary2[key2];
-		dictionary2[key2] = num2 + 1;
+		this.ball_counts[ball]++;
 	}
 
 	public void Reset()
