@@ -13,10 +13,7 @@ public class GestureTracker : MonoBehaviour
 		string text = this.GenerateKey(gesture_chain);
 		if (this.unique_chains.ContainsKey(text))
 		{
-			Dictionary<string, int> dictionary = this.unique_chains;
-			string key = text;
-			int num = dictionary[key];
-			dictionary[key] = num + 1;
+			this.unique_chains[text]++;
 			return;
 		}
 		this.unique_chains[text] = 1;
