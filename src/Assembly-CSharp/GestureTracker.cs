@@ -10,37 +10,37 @@ public class GestureTracker : MonoBehaviour
 
 	public void GestureChainComplete(GestureChain gesture_chain)
 	{
-		string text = this.GenerateKey(gesture_chain);
-		if (this.unique_chains.ContainsKey(text))
+		string key = this.GenerateKey(gesture_chain);
+		if (this.unique_chains.ContainsKey(key))
 		{
-			this.unique_chains[text]++;
+			this.unique_chains[key]++;
 			return;
 		}
-		this.unique_chains[text] = 1;
+		this.unique_chains[key] = 1;
 	}
 
 	private string GenerateKey(GestureChain gesture_chain)
 	{
-		string text = string.Empty;
+		string key = string.Empty;
 		int count = gesture_chain.chain.Count;
 		for (int i = 0; i < count; i++)
 		{
-			text += (char)(97 + (ushort)gesture_chain[i].gesture);
+			key += (char)(97 + (ushort)gesture_chain[i].gesture);
 		}
-		return text;
+		return key;
 	}
 
 	public int GetNumUniqueChains(int min_length = 0)
 	{
-		int num = 0;
+		int count = 0;
 		foreach (KeyValuePair<string, int> keyValuePair in this.unique_chains)
 		{
 			if (keyValuePair.Key.Length >= min_length)
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	public static GestureTracker instance;
