@@ -165,33 +165,33 @@ public class BallDispatcher : MonoBehaviour
 
 	public GameObject SpawnBall(string ball_type, Vector3 position, Vector2 velocity)
 	{
-		GameObject gameObject = null;
+		GameObject ball = null;
 		if (ball_type == "StandardBall")
 		{
-			gameObject = this.game_world.InstanceObject("StandardBallPhysics", position, Quaternion.identity);
-			PhysicsAttachment physicsAttachment = gameObject.AddComponent<PhysicsAttachment>();
-			string str = "Content/Balls/" + Global.currentBall + "/Ball.prefab";
+			ball = this.game_world.InstanceObject("StandardBallPhysics", position, Quaternion.identity);
+			PhysicsAttachment physicsAttachment = ball.AddComponent<PhysicsAttachment>();
+			string prefab_path = "Content/Balls/" + Global.currentBall + "/Ball.prefab";
 			AssetBundle bundle = AssetLoader.GetBundle(Global.currentBall);
-			physicsAttachment.CreateAttachment(AssetLoader.Load<GameObject>(bundle, str));
-			if (gameObject != null)
+			physicsAttachment.CreateAttachment(AssetLoader.Load<GameObject>(bundle, prefab_path));
+			if (ball != null)
 			{
-				gameObject.transform.position = position;
-				gameObject.transform.rotation = Quaternion.identity;
-				gameObject.transform.SetParent(this.game_world.instantiatedParent);
+				ball.transform.position = position;
+				ball.transform.rotation = Quaternion.identity;
+				ball.transform.SetParent(this.game_world.instantiatedParent);
 			}
 		}
 		else
 		{
-			gameObject = this.game_world.InstanceObject(ball_type, position, Quaternion.identity);
+			ball = this.game_world.InstanceObject(ball_type, position, Quaternion.identity);
 		}
-		if (gameObject != null)
+		if (ball != null)
 		{
-			Rigidbody2D component = gameObject.GetComponent<Rigidbody2D>();
-			component.velocity = velocity * SIFGameWorld.velocityMultiplier;
-			component.angularVelocity = (1f + UnityEngine.Random.Range(0f, 2f)) * 70f;
-			this.game_world.GetGameEvents().OnBallSpawned.Invoke(gameObject);
+			Rigidbody2D body = ball.GetComponent<Rigidbody2D>();
+			body.velocity = velocity * SIFGameWorld.velocityMultiplier;
+			body.angularVelocity = (1f + UnityEngine.Random.Range(0f, 2f)) * 70f;
+			this.game_world.GetGameEvents().OnBallSpawned.Invoke(ball);
 		}
-		return gameObject;
+		return ball;
 	}
 
 	public static BallDispatcher instance;
