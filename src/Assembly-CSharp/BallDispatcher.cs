@@ -32,8 +32,8 @@ public class BallDispatcher : MonoBehaviour
 			this.ball_queue.First.Value.delay -= this.speed * deltaTime;
 			while (this.ball_queue.Count > 0 && this.ball_queue.First.Value.delay <= 0f)
 			{
-				BallPath value = this.ball_queue.First.Value;
-				GameObject gameObject = this.SpawnBall(value.type, value.location, value.velocity);
+				BallPath ball_path = this.ball_queue.First.Value;
+				GameObject gameObject = this.SpawnBall(ball_path.type, ball_path.location, ball_path.velocity);
 				this.ball_queue.RemoveFirst();
 			}
 			if (this.ball_queue.Count == 0)
