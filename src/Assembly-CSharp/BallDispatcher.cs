@@ -33,7 +33,7 @@ public class BallDispatcher : MonoBehaviour
 			while (this.ball_queue.Count > 0 && this.ball_queue.First.Value.delay <= 0f)
 			{
 				BallPath ball_path = this.ball_queue.First.Value;
-				GameObject gameObject = this.SpawnBall(ball_path.type, ball_path.location, ball_path.velocity);
+				this.SpawnBall(ball_path.type, ball_path.location, ball_path.velocity);
 				this.ball_queue.RemoveFirst();
 			}
 			if (this.ball_queue.Count == 0)
