@@ -39,28 +39,28 @@ public class DunkGestureRecogniser : MonoBehaviour
 				List<GestureSegment> segments = dunkGesture.segments;
 				if (numSegments >= segments.Count)
 				{
-					bool flag = true;
+					bool matches = true;
 					int count = segments.Count;
-					int num = 0;
-					while (num < count && flag)
+					int i = 0;
+					while (i < count && matches)
 					{
-						GestureSegment gestureSegment = segments[num];
-						ArcSegment segment = this.arc_extractor.GetSegment(num);
+						GestureSegment gestureSegment = segments[i];
+						ArcSegment segment = this.arc_extractor.GetSegment(i);
 						if (!this.AngleMatches(gestureSegment, segment))
 						{
-							flag = false;
+							matches = false;
 						}
 						else if (!this.LengthMatches(gestureSegment, segment))
 						{
-							flag = false;
+							matches = false;
 						}
 						else if (!this.OrientationMatches(gestureSegment, segment))
 						{
-							flag = false;
+							matches = false;
 						}
-						num++;
+						i++;
 					}
-					if (flag)
+					if (matches)
 					{
 						return gesture_id;
 					}
