@@ -143,8 +143,8 @@ public class BallDispatcher : MonoBehaviour
 
 	public void GetBallSetLengths(out float min_length, out float max_length)
 	{
-		min_length = (float)this.min_set_length;
-		max_length = (float)this.max_set_length;
+		min_length = this.min_set_length;
+		max_length = this.max_set_length;
 	}
 
 	public float GetBallSetInterval()
