@@ -5,8 +5,8 @@ public class UVStep : MonoBehaviour
 	private void OnEnable()
 	{
 		this.currentTimer = this.stepTimer;
-		this.uStep = 1f / (float)this.widthFrames;
-		this.vStep = 1f / (float)this.heightFrames;
+		this.uStep = 1f / this.widthFrames;
+		this.vStep = 1f / this.heightFrames;
 	}
 
 	private void Update()
