@@ -131,8 +131,8 @@ public class BallState:MonoBehaviour
             Vector2 exit_velocity = new Vector2(screenPos.x > maxWidth ? screenPos.x - maxWidth : screenPos.x < 0 ? screenPos.x : 0,
                                                 screenPos.y > maxHeight ? screenPos.y - maxHeight : screenPos.y < 0 ? screenPos.y : 0);
 
-            screenPos.x = Mathf.Clamp((float)screenPos.x, 0, SIFGameWorld.instance.GetScreenWidth());
-            screenPos.y = Mathf.Clamp((float)screenPos.y, 0, SIFGameWorld.instance.GetScreenHeight());
+            screenPos.x = Mathf.Clamp(screenPos.x, 0, SIFGameWorld.instance.GetScreenWidth());
+            screenPos.y = Mathf.Clamp(screenPos.y, 0, SIFGameWorld.instance.GetScreenHeight());
             SIFGameWorld.instance.GetGameEvents().OnBallLeftScreen.Invoke(gameObject, screenPos, exit_velocity);
         }
     }
