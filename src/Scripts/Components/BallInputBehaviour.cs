@@ -107,7 +107,7 @@ public class BallInputBehaviour:MonoBehaviour
             return false;
         }
 
-        float distance = (world_point - (Vector2)body.position).magnitude;
+        float distance = (world_point - body.position).magnitude;
 
         return distance < radius;
     }
