@@ -15,7 +15,7 @@ public class ChameleonMascot : Mascot
         mascots.Add(MascotFactory.instance.CreateMascot("hippo"));
 		mascots.Add(MascotFactory.instance.CreateMascot("eagle"));
 
-        current_mascot = Random.Range(0, (int)mascots.Count);
+        current_mascot = Random.Range(0, mascots.Count);
         description = mascots[current_mascot].GetDescription();
     }
 
@@ -27,7 +27,7 @@ public class ChameleonMascot : Mascot
     public override void DeactivateMascot(GameModeBase game_mode)
     {
         mascots[current_mascot].DeactivateMascot(game_mode);
-        current_mascot = Random.Range(0, (int)mascots.Count);
+        current_mascot = Random.Range(0, mascots.Count);
         description = mascots[current_mascot].GetDescription();
     }
 
