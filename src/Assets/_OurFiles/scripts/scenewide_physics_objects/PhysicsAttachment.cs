@@ -34,7 +34,7 @@ public class PhysicsAttachment : MonoBehaviour
 
         if(this.attachmentPrefab != null)
         {
-            this.attachment = (GameObject) Instantiate(this.attachmentPrefab);
+            this.attachment = Instantiate(this.attachmentPrefab);
             this.attachment.transform.SetParent(this.gameObject.transform.parent, false);
 
             this.attachmentRenderer = attachment.GetComponent<MeshRenderer>();
