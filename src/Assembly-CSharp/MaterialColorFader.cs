@@ -8,8 +8,8 @@ public class MaterialColorFader : MonoBehaviour
 		{
 			if (this._materialToFade == null)
 			{
-				MeshRenderer component = base.GetComponent<MeshRenderer>();
-				this._materialToFade = component.material;
+				MeshRenderer meshRenderer = base.GetComponent<MeshRenderer>();
+				this._materialToFade = meshRenderer.material;
 			}
 			return this._materialToFade;
 		}
