@@ -13,8 +13,8 @@ public class TrailComponent : MonoBehaviour
 
 	public void SetColor(Color color)
 	{
-		MeshRenderer component = base.GetComponent<MeshRenderer>();
-		component.material.SetColor("_Tint", color);
+		MeshRenderer meshRenderer = base.GetComponent<MeshRenderer>();
+		meshRenderer.material.SetColor("_Tint", color);
 	}
 
 	private void Update()
