@@ -4,8 +4,8 @@ public class UVScroll : MonoBehaviour
 {
 	private void Update()
 	{
-		Vector2 value = this.renderer.material.GetTextureOffset(this.channelName) + new Vector2(GameTime.DeltaTime * this.scrollU, GameTime.DeltaTime * this.scrollV);
-		this.renderer.material.SetTextureOffset(this.channelName, value);
+		Vector2 offset = this.renderer.material.GetTextureOffset(this.channelName) + new Vector2(GameTime.DeltaTime * this.scrollU, GameTime.DeltaTime * this.scrollV);
+		this.renderer.material.SetTextureOffset(this.channelName, offset);
 	}
 
 	public Renderer renderer;
