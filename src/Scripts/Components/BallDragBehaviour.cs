@@ -354,8 +354,8 @@ public class BallDragBehaviour:MonoBehaviour
             }
 
             Vector2 diff = drag_instance.touch_position - ball.position;
-            float distance_mag = Time.deltaTime;
-            Vector2 velocity = new Vector2(diff.x / distance_mag, diff.y / distance_mag);
+            float frame_time = Time.deltaTime;
+            Vector2 velocity = new Vector2(diff.x / frame_time, diff.y / frame_time);
             ball.velocity = velocity;
             ball.WakeUp();
         }
