@@ -44,8 +44,6 @@ public class HoopInputBehaviour : MonoBehaviour
 
     void FixedUpdate()
     {
-        float dt = Time.deltaTime;
-
         if(KrInput.touchCount < 1)
         {
             LetGo();
