@@ -27,7 +27,7 @@ public class GestureChain
 			gesture_ball = ball
 		};
 		this.chain.Add(item);
-		this.string_key = this.string_key + string.Empty + gesture;
+		this.string_key += gesture;
 		this.string_key += ',';
 		if (!this.gesture_counts.ContainsKey(gesture))
 		{
