@@ -21,12 +21,12 @@ public class GestureChain
 
 	public void GestureComplete(Gesture gesture, GameObject ball)
 	{
-		GestureInstance item = new GestureInstance
+		GestureInstance instance = new GestureInstance
 		{
 			gesture = gesture,
 			gesture_ball = ball
 		};
-		this.chain.Add(item);
+		this.chain.Add(instance);
 		this.string_key += gesture;
 		this.string_key += ',';
 		if (!this.gesture_counts.ContainsKey(gesture))
