@@ -25,7 +25,7 @@ namespace UnityEngine
         public static bool Simulate(float step)
         {
             if (step <= 0f) return false;
-            foreach (var body in Engine.FindLive<Rigidbody2D>().ToList())
+            foreach (var body in Engine.FindLive<Rigidbody2D>())
             {
                 if (!body.isKinematic)
                     body.velocity += (gravity * body.gravityScale + body.force * (1f / body.mass)) * step;
